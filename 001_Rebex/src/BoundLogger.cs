@@ -7,6 +7,10 @@ using Serilog.Parsing;
 
 internal partial class BoundLogger : ILogger
 {
+    private readonly ILogger nbx;
+    private readonly MessageTemplate nby;
+    private readonly IEnumerable<LogEventProperty> nbz;
+
     public BoundLogger(ILogger baseLogger, string template, params object[] propertyValues)
     {
         if (template == null)

@@ -6,6 +6,10 @@ using Serilog.Parsing;
 
 internal partial class TemplateBindingLogger : ILogger
 {
+    private readonly ILogger innerLogger;
+    private readonly MessageTemplate boundTemplate;
+    private readonly System.Collections.Generic.IEnumerable<LogEventProperty> boundProperties;
+
     public TemplateBindingLogger(ILogger baseLogger, string template, params object[] propertyValues)
     {
         if (template == null)

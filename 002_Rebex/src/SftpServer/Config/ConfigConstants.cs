@@ -35,6 +35,11 @@ namespace Rebex.SftpServer.Config
 		/// <summary>
 		/// Keep this text in sync with the range checked above.
 		/// </summary>
+		/// <summary>
+		/// The custom Serilog configuration used when logging.useCustomConfig is on.
+		/// </summary>
+		public static string LoggingCustomConfigFile => System.IO.Path.Combine(AppPaths.ConfigDir, "logging.json");
+
 		public const string AllowedPasswordHashAlgorithmErrorMessage = "Password hash algorithm must be SHA256, SHA384 or SHA512";
 
 		/// <summary>

@@ -35,7 +35,7 @@ namespace Rebex.SftpServer.Users
         /// clock time whatever kind LiteDB would otherwise assume on load.
         /// </summary>
         [BsonField("LastFailedLoginUtc")]
-		public DateTime? LastFailedLoginUtcInternal { get => LastFailedLoginUtc.MapValueOrNull(v => DateTime.SpecifyKind(v, DateTimeKind.Unspecified)); set => LastFailedLoginUtc = value.MapValueOrNull(v => DateTime.SpecifyKind(v, DateTimeKind.Utc));  }
+		public DateTime? LastFailedLoginUtcInternal { get => LastFailedLoginUtc.Map(v => DateTime.SpecifyKind(v, DateTimeKind.Unspecified)); set => LastFailedLoginUtc = value.Map(v => DateTime.SpecifyKind(v, DateTimeKind.Utc));  }
 
 
         
@@ -43,7 +43,7 @@ namespace Rebex.SftpServer.Users
         public DateTime? LastFailedLoginUtc { get; set; }
 
         [BsonField("LastSuccessfulLoginUtc")]
-        public DateTime? LastSuccessfulLoginUtcInternal { get => LastSuccessfulLoginUtc.MapValueOrNull(v => DateTime.SpecifyKind(v, DateTimeKind.Unspecified)); set => LastSuccessfulLoginUtc = value.MapValueOrNull(v => DateTime.SpecifyKind(v, DateTimeKind.Utc));  }
+        public DateTime? LastSuccessfulLoginUtcInternal { get => LastSuccessfulLoginUtc.Map(v => DateTime.SpecifyKind(v, DateTimeKind.Unspecified)); set => LastSuccessfulLoginUtc = value.Map(v => DateTime.SpecifyKind(v, DateTimeKind.Utc));  }
 
 
         [BsonIgnore]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Rebex.SftpServer.Config;
+using Rebex.SftpServer.Config.RuntimeConfig;
 using Rebex.SftpServer.Util.Serialization;
 using YamlDotNet.Serialization;
 

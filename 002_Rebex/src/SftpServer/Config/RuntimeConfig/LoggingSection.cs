@@ -53,7 +53,7 @@ namespace Rebex.SftpServer.Config.RuntimeConfig
             /// Blank or whitespace-only locations count as unset and yield null instead of a
             /// normalized path.
             /// </summary>
-            public string? NormalizedLocation { get => string.IsNullOrWhiteSpace(Location) ? null : GeneralConfigHelpers.NormPath(Location); }
+            public string? NormalizedLocation { get => string.IsNullOrWhiteSpace(Location) ? null : PathHelper.NormalizeLocation(Location); }
             public LogEventLevel MinLevel { get => _minLevel; set => _minLevel = value; }
 
             /// <summary>

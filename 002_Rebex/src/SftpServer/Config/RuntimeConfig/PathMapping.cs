@@ -1,5 +1,4 @@
 using LiteDB;
-using Rebex.SftpServer.Config.HelperTypes;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

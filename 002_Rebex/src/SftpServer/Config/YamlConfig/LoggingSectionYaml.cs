@@ -11,10 +11,9 @@ namespace Rebex.SftpServer.Config.YamlConfig
 
 		public RuntimeConfig.LoggingSection ToConfig()
 		{
-			// A custom config yields an empty section list, so the access and server defaults
-			// below are skipped.
+			// A custom config file replaces the access and server sections below.
 			if (UseCustomConfig == true)
-				return new RuntimeConfig.LoggingSection(Array.Empty<RuntimeConfig.LoggingSection.LogSection>());
+				return new RuntimeConfig.LoggingSection(ConfigConstants.LoggingCustomConfigFile);
 
 			var accessLog = Access ?? new LogSection();
 			var serverLog = Server ?? new LogSection();

@@ -21,9 +21,7 @@ namespace Rebex.SftpServer.Config.YamlConfig
 			// A missing policy is built from an empty YAML policy, so its defaults still apply.
 			var accountPolicy = (AccountLockoutPolicy ?? new AccountLockoutPolicyYaml()).ToRuntimeConfig();
 
-			return new RuntimeConfig.SecuritySection(
-				accountLockout: accountPolicy
-			);
+			return new RuntimeConfig.SecuritySection(accountPolicy);
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace Rebex.SftpServer.Config.YamlConfig
 
 		}
 
-		internal static string[] AlgsOrDefaultIfEmpty(string[] algs, string[] def, AlgorithmSuites suite)
+		internal static string[] AlgsOrDefaultIfEmpty(string[] algs, string[] def, AlgorithmSuite suite)
 		{
 			// An empty list counts as missing, so the algorithms cannot be configured down to
 			// nothing.

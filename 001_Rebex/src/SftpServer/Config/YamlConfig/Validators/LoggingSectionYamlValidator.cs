@@ -1,5 +1,4 @@
 using FluentValidation;
-using FluentValidation.Validators;
 using System;
 using System.IO;
 
@@ -18,7 +17,7 @@ namespace Rebex.SftpServer.Config.YamlConfig.Validators
         /// Checks the custom logging file only when it is enabled; false adds no failure and never
         /// touches the file system.
         /// </summary>
-        public static void ValidateCustomConfig(bool value, CustomContext ctx)
+        public static void ValidateCustomConfig<T>(bool value, ValidationContext<T> ctx)
         {
             if (value)
             {
@@ -41,7 +40,7 @@ namespace Rebex.SftpServer.Config.YamlConfig.Validators
             }
         }
 
-        public static void ValidateCustomConfig(bool? value, CustomContext ctx)
+        public static void ValidateCustomConfig<T>(bool? value, ValidationContext<T> ctx)
         {
             ValidateCustomConfig(value ?? false, ctx);
         }

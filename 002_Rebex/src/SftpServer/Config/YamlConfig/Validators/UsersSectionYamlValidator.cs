@@ -18,7 +18,7 @@ namespace Rebex.SftpServer.Config.YamlConfig.Validators
 
             // Password salt length must be lie in the range of 8 to 256 bytes
             RuleFor(x => x.PasswordSaltSize)
-                .InclusiveBetween(min: 8, max: 256)
+                .InclusiveBetween(8, 256)
                 .Unless(x => !x.PasswordSaltSize.HasValue);
         }
     }
