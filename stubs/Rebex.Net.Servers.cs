@@ -12,3 +12,11 @@ namespace Rebex
 		public IPAddress RemoteEndpoint { get; set; }
 	}
 }
+
+namespace Rebex.Net.Servers
+{
+	/// <summary>The SSH server.</summary>
+	public sealed class SshServer
+	{
+	}
+}

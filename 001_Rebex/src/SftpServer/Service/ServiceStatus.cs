@@ -3,7 +3,7 @@ namespace Rebex.SftpServer.Service
 	/// <summary>
 	/// Numbering is implicit from Unknown = 0, so inserting a member renumbers later ones.
 	/// </summary>
-	internal enum ServiceStatus
+	public enum ServiceStatus
 	{
 		Unknown,
 		NotFound,

@@ -12,6 +12,15 @@ namespace Rebex.SftpServer.Users
 {
     public class User
     {
+        public User()
+        {
+        }
+
+        public User(string username)
+        {
+            Username = username;
+        }
+
         [BsonIgnore]
         public byte[] Hash
         {

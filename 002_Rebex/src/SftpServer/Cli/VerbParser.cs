@@ -73,8 +73,8 @@ namespace Rebex.SftpServer.Cli {
 						Console.WriteLine(error);
 					}
 
-					Console.WriteLine("Usage: " + HelpText.Usage(notParsed.BindingResult.Type, "burusftp"));
-					Console.WriteLine("Type '" + HelpText.VerbCommand(notParsed.BindingResult.Type, "burusftp") + " --help' for help");
+					Console.WriteLine("Usage: " + HelpText.Usage(notParsed.BindingResult.Type, defaultPage));
+					Console.WriteLine("Type '" + HelpText.VerbCommand(notParsed.BindingResult.Type, defaultPage) + " --help' for help");
 
 					return default(TVerb);
 				}

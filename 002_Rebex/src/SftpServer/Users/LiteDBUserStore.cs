@@ -22,15 +22,16 @@ namespace Rebex.SftpServer.Users
 		const string usernameCaseInsensitiveIndexExpression = "LOWER($._id)";
 
 		LiteDatabase _db;
-		readonly LiteCollection<User> _users;
-		readonly LiteCollection<UserLoginHistory> _userLoginHistory;
+		readonly ILiteCollection<User> _users;
+		readonly ILiteCollection<UserLoginHistory> _userLoginHistory;
 
 		// Creates a new instance of the LiteDBUserStore class.
 		public LiteDBUserStore(string userfileName)
 		{
 			if (userfileName == null) throw new ArgumentNullException(nameof(userfileName));
 
-			_db = new LiteDatabase(userfileName);
+			// Shared mode: the server and the web administration open the same file at the same time.
+			_db = new LiteDatabase(new ConnectionString { Filename = userfileName, Connection = ConnectionType.Shared });
 
 			// Enums are stored as their integer values, so renaming an enum member keeps stored
 			// data readable but renumbering it does not.
@@ -49,7 +50,7 @@ namespace Rebex.SftpServer.Users
 			{
 				// Holding the write lock keeps index drop and recreate from interleaving with
 				// other writers.
-				using var _ = _db.Engine.Locker.Write();
+				using var _ = WriteLock();
 				this.EnsureIndexes();
 			}
 			catch (UnauthorizedAccessException ex)
@@ -73,9 +74,27 @@ namespace Rebex.SftpServer.Users
 			this.EnsureIndex(_users, usernameIndexName, usernameCaseInsensitiveIndexExpression, unique: true);
 		}
 
-		private void EnsureIndex<T>(LiteCollection<T> coll, string indexName, string expression, bool unique)
+		/// <summary>
+		/// A transaction, which in shared mode also holds the file against the other process until it
+		/// is disposed.
+		/// </summary>
+		private IDisposable WriteLock()
 		{
-			var indexes = coll.GetIndexes().ToArray();
+			_db.BeginTrans();
+			return new Transaction(_db);
+		}
+
+		private sealed class Transaction : IDisposable
+		{
+			private readonly LiteDatabase _db;
+			public Transaction(LiteDatabase db) => _db = db;
+			public void Dispose() => _db.Commit();
+		}
+
+		private void EnsureIndex<T>(ILiteCollection<T> coll, string indexName, string expression, bool unique)
+		{
+			var indexes = _db.GetCollection("$indexes").Find(Query.EQ("collection", coll.Name))
+				.Select(i => (Field: i["name"].AsString, Expression: i["expression"].AsString)).ToArray();
 			var supportedIndexes = new[] { indexName };
 
 			// Dirty hack to remove remains of old/not-needed index structures...
@@ -87,9 +106,9 @@ namespace Rebex.SftpServer.Users
 			var usernameIndex = indexes.SingleOrDefault(index => index.Field == indexName);
 			// An index with the right name but a different expression is dropped and rebuilt, so
 			// changing the expression takes effect on next start.
-			if (usernameIndex == null || usernameIndex.Expression != expression)
+			if (usernameIndex.Field == null || usernameIndex.Expression != expression)
 			{
-				if (usernameIndex != null) coll.DropIndex(usernameIndex.Field);
+				if (usernameIndex.Field != null) coll.DropIndex(usernameIndex.Field);
 
 				coll.EnsureIndex(indexName, expression, unique);
 			}
@@ -99,7 +118,7 @@ namespace Rebex.SftpServer.Users
 		/// Lowercases with the invariant culture to match the LOWER index, so lookup does not vary
 		/// with the server's locale.
 		/// </summary>
-		private static Query UsernameLookupQuery(string username) => Query.EQ(usernameIndexName, username.ToLowerInvariant());
+		private static BsonExpression UsernameLookupQuery(string username) => Query.EQ(usernameCaseInsensitiveIndexExpression, username.ToLowerInvariant());
 
 		// IUserLocator
 		//
@@ -189,7 +208,7 @@ namespace Rebex.SftpServer.Users
 		UserLoginHistory ILoginHistoryStore.GetModifySave(string username, Func<UserLoginHistory, UserLoginHistory> modifyFunc)
 		{
 			UserLoginHistory? newHistory;
-			using (var _ = _db.Engine.Locker.Write()) // Ensure atomicity of the following read-modify-write sequence
+			using (WriteLock()) // Ensure atomicity of the following read-modify-write sequence
 			{
 				var currentHistory = this.GetLoginHistory(username);
 				newHistory = modifyFunc(currentHistory);

@@ -32,8 +32,8 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
 
 		private static string LoadCustomization(bool allowCustomization)
 		{
-			if (allowCustomization && File.Exists(AppPaths.CustomizationFileName))
-				return File.ReadAllText(AppPaths.CustomizationFileName);
+			if (allowCustomization && System.IO.File.Exists(AppPaths.CustomizationFileName))
+				return System.IO.File.ReadAllText(AppPaths.CustomizationFileName);
 			// When the edition lacks customization or the file is absent, an empty JSON object is
 			// returned.
 			return "{}";

@@ -94,7 +94,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
                 .OrderBy(u => u.Username)
                 .Select(u => new UserGridViewModel(u, _lhStore.Get(u.Username).IsLockedOut(_alp)))
                 .ToArray();
-            ServiceDefinition serviceDefinition = Service.ServiceCmdLine.GetServiceDefinition(true);
+            ServiceDefinition serviceDefinition = ServiceAccountHelper.GetSftpServiceDefinition(true);
             // No definition means the service is not installed and the name is null; a definition
             // with no user name means the service runs as SYSTEM.
             string svcName = serviceDefinition != null ? (serviceDefinition.Credentials.UserName ?? "SYSTEM") : null;

@@ -1,5 +1,4 @@
 using FluentValidation;
-using Rebex.SftpServer.Config.Extensions;
 using Rebex.SftpServer.Config.RuntimeConfig;
 using Rebex.SftpServer.Config.YamlConfig;
 using Rebex.SftpServer.Config.YamlConfig.Validators;

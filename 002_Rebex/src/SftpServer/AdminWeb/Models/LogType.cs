@@ -1,0 +1,9 @@
+namespace Rebex.SftpServer.AdminWeb.Models
+{
+	public enum LogType
+	{
+		WebAdmin,
+		Access,
+		Server
+	}
+}
