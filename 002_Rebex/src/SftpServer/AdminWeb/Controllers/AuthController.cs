@@ -120,7 +120,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
 		}
 
 		[HttpPost]
-		public async void Logout()
+		public async Task Logout()
 		{
 			await _signInManager.SignOutAsync();
 			HttpContext.User = null;
