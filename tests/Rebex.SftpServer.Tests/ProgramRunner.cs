@@ -124,24 +124,24 @@ namespace Rebex.SftpServer.Tests
 	{
 		private readonly CookieContainer _cookies = new CookieContainer();
 		private readonly HttpClient _http;
-		private readonly Uri _base;
-
 		public WebClient(Uri baseAddress)
 		{
-			_base = baseAddress;
+			BaseAddress = baseAddress;
 			_http = new HttpClient(new HttpClientHandler { CookieContainer = _cookies, ServerCertificateCustomValidationCallback = (_, _, _, _) => true }) { BaseAddress = baseAddress };
 		}
 
 		public async Task<(HttpStatusCode Status, string Body)> Send(HttpMethod method, string path, string json = null)
 		{
 			var request = new HttpRequestMessage(method, path);
-			if (_cookies.GetCookies(_base)["XSRF-TOKEN"] is Cookie token)
+			if (_cookies.GetCookies(BaseAddress)["XSRF-TOKEN"] is Cookie token)
 				request.Headers.Add("X-XSRF-TOKEN", token.Value);
 			if (json != null)
 				request.Content = new StringContent(json, Encoding.UTF8, "application/json");
 			using var response = await _http.SendAsync(request);
 			return (response.StatusCode, await response.Content.ReadAsStringAsync());
 		}
+
+		public Uri BaseAddress { get; }
 
 		public Task<(HttpStatusCode Status, string Body)> Get(string path) => Send(HttpMethod.Get, path);
 		public Task<(HttpStatusCode Status, string Body)> Post(string path, string json) => Send(HttpMethod.Post, path, json);
