@@ -126,12 +126,13 @@ namespace Rebex.Net
 			foreach (var line in text.Split('\n').Select(l => l.Trim()))
 			{
 				if (line.Length == 0 || line.StartsWith("#")) continue;
-				var parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+				var parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 				// authorized_keys: [options] keytype base64 [comment]
 				for (int i = 0; i + 1 < parts.Length; i++)
 				{
 					int index = i;
-					if (TryParse(() => new SshPublicKey(Convert.FromBase64String(parts[index + 1]), index + 2 < parts.Length ? parts[index + 2] : null), out var key)
+					string comment = index + 2 < parts.Length ? string.Join(" ", parts.Skip(index + 2)) : null;
+					if (TryParse(() => new SshPublicKey(Convert.FromBase64String(parts[index + 1]), comment), out var key)
 					    && key.KeyAlgorithmId == parts[index])
 					{
 						keys.Add(key);

@@ -97,13 +97,14 @@ namespace Rebex.SftpServer.Tests
 		}
 
 		/// <summary>Starts the web administration on a free loopback port and gives a client for it.</summary>
-		public WebClient StartWebAdmin(string certificateYaml = null)
+		/// <param name="moreYaml">More of webadmin.yaml: the binding's certificate, or other sections.</param>
+		public WebClient StartWebAdmin(string moreYaml = null)
 		{
 			int port = FreePort();
-			WriteConfig("webadmin.yaml", $"bindings:\n  - hostname: 127.0.0.1\n    port: {port}\n{certificateYaml}");
+			WriteConfig("webadmin.yaml", $"bindings:\n  - hostname: 127.0.0.1\n    port: {port}\n{moreYaml}");
 			Start(WebAdmin, "Listening on", "run");
 			WaitForPort(port);
-			return new WebClient(new Uri($"{(certificateYaml == null ? "http" : "https")}://127.0.0.1:{port}/"));
+			return new WebClient(new Uri($"{(moreYaml?.Contains("certificateFromFile") == true ? "https" : "http")}://127.0.0.1:{port}/"));
 		}
 
 		public void Dispose()

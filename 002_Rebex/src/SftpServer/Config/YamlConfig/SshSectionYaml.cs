@@ -37,8 +37,8 @@ namespace Rebex.SftpServer.Config.YamlConfig
 				HostKeyAlgorithms = config.HostKeyAlgorithms,
 				KexAlgorithms = config.KexAlgorithms,
 				MacAlgorithms = config.MacAlgorithms,
-				ShellHostName = config.ShellHostName ?? "",
-				SoftwareVersion = config.SoftwareVersion ?? ""
+				ShellHostName = config.ShellHostName,
+				SoftwareVersion = config.SoftwareVersion
 			};
 
 		}
