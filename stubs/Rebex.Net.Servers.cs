@@ -1,6 +1,20 @@
-// Stand-in for the SSH server library of Rebex.Net.Servers, which cannot be had here.
+// Stand-in for the SSH/SFTP server library of Rebex.Net.Servers, which cannot be had here. The SSH
+// protocol (key exchange, host keys, password and public-key authentication, port forwarding) is
+// handed on to Microsoft.DevTunnels.Ssh; the server raises its events under the names the handlers
+// use. No served package provides an SFTP file subsystem: its request, like shell and exec, is
+// refused.
 using System.Net;
+using System.Net.Sockets;
+using System.Numerics;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using Microsoft.DevTunnels.Ssh;
+using Microsoft.DevTunnels.Ssh.Algorithms;
+using Microsoft.DevTunnels.Ssh.Events;
+using Microsoft.DevTunnels.Ssh.Messages;
+using Microsoft.DevTunnels.Ssh.Tcp;
 using Rebex.Net;
+using Renci.SshNet.Security;
 
 namespace Rebex
 {
@@ -11,12 +25,343 @@ namespace Rebex
 		public SshPublicKey Key { get; set; }
 		public IPAddress RemoteEndpoint { get; set; }
 	}
+
+	public enum TunnelKind
+	{
+		/// <summary>The client asks the server to connect to an address (direct-tcpip).</summary>
+		LocalForward,
+		/// <summary>The client asks the server to listen at an address (tcpip-forward).</summary>
+		RemoteForward
+	}
+
+	/// <summary>A client's session.</summary>
+	public sealed class ServerSession
+	{
+		internal ServerSession(int id, EndPoint remoteEndPoint)
+		{
+			rnzss = id;
+			jdrao = remoteEndPoint;
+		}
+
+		/// <summary>The session's number.</summary>
+		public int rnzss { get; }
+		/// <summary>The user name the client authenticates as.</summary>
+		public string iehuc { get; internal set; }
+		/// <summary>The client's end point.</summary>
+		public EndPoint jdrao { get; }
+		/// <summary>The state the authentication handler keeps between attempts.</summary>
+		public object xzkkx { get; internal set; }
+		/// <summary>The access token the session was granted.</summary>
+		public object scwif { get; internal set; }
+	}
+
+	/// <summary>An authentication attempt, to be accepted, accepted in part or rejected.</summary>
+	public sealed class vlzcy : EventArgs
+	{
+		internal vlzcy(ServerSession session, string username, ServerSshAuthenticationEventArgs offered)
+		{
+			zqpjh = session;
+			rpjsh = username;
+			ikjbv = offered;
+		}
+
+		public ServerSession zqpjh { get; }
+		public string rpjsh { get; }
+		public ServerSshAuthenticationEventArgs ikjbv { get; }
+		/// <summary>A message for the client when the attempt is rejected.</summary>
+		public string qysjv { get; set; }
+		internal bool Accepted { get; private set; }
+
+		public void zvssa(object accessToken, object state)
+		{
+			zqpjh.scwif = accessToken;
+			zqpjh.xzkkx = state;
+			Accepted = true;
+		}
+
+		/// <summary>This credential is right but another is needed: it is remembered and the attempt fails.</summary>
+		public void xhugh(object state) => zqpjh.xzkkx = state;
+
+		public void ppbrg() => Accepted = false;
+	}
+
+	/// <summary>A client connecting; set toqsr to false to refuse it.</summary>
+	public sealed class igmll : EventArgs
+	{
+		internal igmll(IPAddress address) { kfvxw = address; }
+		public IPAddress kfvxw { get; }
+		public bool toqsr { get; set; } = true;
+	}
+
+	/// <summary>An error of the server or of a session (srvgw is null for the server's own).</summary>
+	public sealed class gtnhu : EventArgs
+	{
+		internal gtnhu(Exception exception, ServerSession session, string operation)
+		{
+			kzavg = exception;
+			srvgw = session;
+			rkmfr = operation;
+		}
+
+		public Exception kzavg { get; }
+		public ServerSession srvgw { get; }
+		public string rkmfr { get; }
+	}
+
+	/// <summary>A session that has ended.</summary>
+	public sealed class ovmcz : EventArgs
+	{
+		internal ovmcz(ServerSession session) { vibpb = session; }
+		public ServerSession vibpb { get; }
+	}
+
+	/// <summary>A port forwarding request, to be accepted (rfhpd) or rejected (plrcq).</summary>
+	public sealed class scmlj : EventArgs
+	{
+		internal scmlj(ServerSession session, TunnelKind kind, string host, int port)
+		{
+			vzbye = session;
+			tlihn = kind;
+			jeuaw = host;
+			swwts = port;
+		}
+
+		public ServerSession vzbye { get; }
+		public TunnelKind tlihn { get; }
+		public string jeuaw { get; }
+		public int swwts { get; }
+		public object ishaa => vzbye.scwif;
+		internal bool Accepted { get; private set; }
+
+		public void rfhpd() => Accepted = true;
+		public void plrcq() => Accepted = false;
+	}
 }
 
 namespace Rebex.Net.Servers
 {
-	/// <summary>The SSH server.</summary>
-	public sealed class SshServer
+	/// <summary>The SSH server: binds end points, accepts clients and raises the events of their sessions.</summary>
+	public sealed class SshServer : IDisposable
 	{
+		private readonly List<TcpListener> _listeners = new List<TcpListener>();
+		private readonly List<IKeyPair> _hostKeys = new List<IKeyPair>();
+		private readonly Func<SshSessionConfiguration> _configuration;
+		private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+		private int _lastId;
+
+		/// <param name="algorithms">The algorithm names allowed; of each kind, those the protocol library implements are offered.</param>
+		public SshServer(IEnumerable<string> algorithms)
+		{
+			var allowed = new HashSet<string>(algorithms);
+			_configuration = () =>
+			{
+				var config = new SshSessionConfiguration();
+				config.AddService(typeof(PortForwardingService));
+				Keep(config.KeyExchangeAlgorithms, allowed);
+				Keep(config.PublicKeyAlgorithms, allowed);
+				Keep(config.EncryptionAlgorithms, allowed);
+				Keep(config.HmacAlgorithms, allowed);
+				return config;
+			};
+		}
+
+		private static void Keep<T>(ICollection<T> algorithms, HashSet<string> allowed) where T : SshAlgorithm
+		{
+			foreach (var algorithm in algorithms.Where(a => a != null && !allowed.Contains(a.Name)).ToList())
+				algorithms.Remove(algorithm);
+		}
+
+		public event EventHandler<vlzcy> Authentication;
+		public event EventHandler<igmll> Connecting;
+		public event EventHandler<gtnhu> ErrorOccurred;
+		public event EventHandler<ovmcz> SessionClosed;
+		public event EventHandler<scmlj> TunnelRequested;
+
+		/// <summary>The open sessions.</summary>
+		public ICollection<ServerSession> Sessions { get; } = new List<ServerSession>();
+
+		/// <summary>Adds an RSA or ECDSA host key.</summary>
+		public void AddHostKey(SshPrivateKey key)
+		{
+			switch (key.Key)
+			{
+				case RsaKey rsa:
+					var pair = new Rsa.KeyPair();
+					int size = (rsa.Modulus.GetBitLength() is var bits ? (int)(bits + 7) / 8 : 0);
+					pair.ImportParameters(new RSAParameters
+					{
+						Modulus = Bytes(rsa.Modulus, size),
+						Exponent = Bytes(rsa.Exponent, 0),
+						D = Bytes(rsa.D, size),
+						P = Bytes(rsa.P, (size + 1) / 2),
+						Q = Bytes(rsa.Q, (size + 1) / 2),
+						DP = Bytes(rsa.DP, (size + 1) / 2),
+						DQ = Bytes(rsa.DQ, (size + 1) / 2),
+						InverseQ = Bytes(rsa.InverseQ, (size + 1) / 2)
+					});
+					_hostKeys.Add(pair);
+					break;
+				case EcdsaKey ecdsa:
+					var ec = new Microsoft.DevTunnels.Ssh.Algorithms.ECDsa.KeyPair();
+					ec.ImportParameters(ecdsa.Ecdsa.ExportParameters(true));
+					_hostKeys.Add(ec);
+					break;
+				default:
+					throw new NotSupportedException($"Host key {key.KeyAlgorithmId} is not supported.");
+			}
+		}
+
+		private static byte[] Bytes(BigInteger value, int length)
+		{
+			var bytes = value.ToByteArray(isUnsigned: true, isBigEndian: true);
+			return length <= bytes.Length ? bytes : new byte[length - bytes.Length].Concat(bytes).ToArray();
+		}
+
+		public void Bind(IPEndPoint endPoint)
+		{
+			var listener = new TcpListener(endPoint);
+			listener.Start();
+			_listeners.Add(listener);
+		}
+
+		/// <summary>The end points it listens on.</summary>
+		public IEnumerable<IPEndPoint> EndPoints => _listeners.Select(l => (IPEndPoint)l.LocalEndpoint);
+
+		public void Start()
+		{
+			if (_hostKeys.Count == 0)
+				throw new InvalidOperationException("No host key is loaded.");
+			foreach (var listener in _listeners)
+				_ = AcceptAsync(listener);
+		}
+
+		private async Task AcceptAsync(TcpListener listener)
+		{
+			while (!_stop.IsCancellationRequested)
+			{
+				TcpClient client;
+				try
+				{
+					client = await listener.AcceptTcpClientAsync(_stop.Token);
+				}
+				catch (Exception ex) when (ex is OperationCanceledException or ObjectDisposedException)
+				{
+					return;
+				}
+				catch (SocketException ex)
+				{
+					ErrorOccurred?.Invoke(this, new gtnhu(ex, null, "accept"));
+					continue;
+				}
+				_ = RunSessionAsync(client);
+			}
+		}
+
+		private async Task RunSessionAsync(TcpClient client)
+		{
+			var remote = (IPEndPoint)client.Client.RemoteEndPoint;
+			var connecting = new igmll(remote.Address.IsIPv4MappedToIPv6 ? remote.Address.MapToIPv4() : remote.Address);
+			Connecting?.Invoke(this, connecting);
+			if (!connecting.toqsr)
+			{
+				client.Dispose();
+				return;
+			}
+
+			var session = new ServerSession(Interlocked.Increment(ref _lastId), remote);
+			lock (Sessions)
+				Sessions.Add(session);
+			var ssh = new SshServerSession(_configuration(), new System.Diagnostics.TraceSource(nameof(SshServer)));
+			ssh.Credentials = new SshServerCredentials(_hostKeys.ToArray());
+			ssh.Authenticating += (_, e) => Authenticate(session, connecting.kfvxw, e);
+			ssh.Request += (_, e) => OnSessionRequest(session, e);
+			ssh.ChannelOpening += (_, e) => OnChannelOpening(session, e);
+			var closed = new TaskCompletionSource<Exception>();
+			ssh.Closed += (_, e) => closed.TrySetResult(e.Exception);
+			Exception error;
+			try
+			{
+				using (client)
+				using (ssh)
+				{
+					await ssh.ConnectAsync(client.GetStream(), _stop.Token);
+					error = await closed.Task.WaitAsync(_stop.Token);
+				}
+			}
+			catch (OperationCanceledException)
+			{
+				error = null;
+			}
+			catch (Exception ex)
+			{
+				error = ex;
+			}
+			// A client that hangs up is no error.
+			if (error != null && !(error is SshConnectionException { DisconnectReason: SshDisconnectReason.ConnectionLost or SshDisconnectReason.ByApplication }))
+				ErrorOccurred?.Invoke(this, new gtnhu(error, session, "session"));
+			SessionClosed?.Invoke(this, new ovmcz(session));
+		}
+
+		private void Authenticate(ServerSession session, IPAddress address, SshAuthenticatingEventArgs e)
+		{
+			var offered = new ServerSshAuthenticationEventArgs { RemoteEndpoint = address };
+			switch (e.AuthenticationType)
+			{
+				case SshAuthenticationType.ClientPassword:
+					offered.Password = e.Password;
+					break;
+				case SshAuthenticationType.ClientPublicKeyQuery:
+					// Whether a key would do is decided when the client signs with it.
+					e.AuthenticationTask = Task.FromResult(new ClaimsPrincipal());
+					return;
+				case SshAuthenticationType.ClientPublicKey:
+					offered.Key = new SshPublicKey(e.PublicKey.GetPublicKeyBytes(null).ToArray());
+					break;
+				default:
+					return;
+			}
+			session.iehuc = e.Username;
+			var attempt = new vlzcy(session, e.Username, offered);
+			Authentication?.Invoke(this, attempt);
+			if (attempt.Accepted)
+				e.AuthenticationTask = Task.FromResult(new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, e.Username) }, "ssh")));
+		}
+
+		private bool Tunnel(ServerSession session, TunnelKind kind, string host, int port)
+		{
+			if (session.scwif == null)
+				return false;
+			var request = new scmlj(session, kind, host, port);
+			TunnelRequested?.Invoke(this, request);
+			return request.Accepted;
+		}
+
+		private void OnSessionRequest(ServerSession session, SshRequestEventArgs<SessionRequestMessage> e)
+		{
+			if (e.RequestType == "tcpip-forward" && e.Request.ConvertTo<PortForwardRequestMessage>() is { } forward)
+				e.IsAuthorized = Tunnel(session, TunnelKind.RemoteForward, forward.AddressToBind, (int)forward.Port);
+		}
+
+		private void OnChannelOpening(ServerSession session, SshChannelOpeningEventArgs e)
+		{
+			if (e.Request.ChannelType == "direct-tcpip")
+			{
+				var forward = e.Request.ConvertTo<PortForwardChannelOpenMessage>();
+				if (!Tunnel(session, TunnelKind.LocalForward, forward.Host, (int)forward.Port))
+					e.FailureReason = SshChannelOpenFailureReason.AdministrativelyProhibited;
+			}
+			else if (e.Request.ChannelType == SshChannel.SessionChannelType)
+			{
+				// A session channel opens, but what it asks for (sftp subsystem, shell, exec) is refused.
+				e.Channel.Request += (_, r) => r.IsAuthorized = false;
+			}
+		}
+
+		public void Dispose()
+		{
+			_stop.Cancel();
+			foreach (var listener in _listeners)
+				listener.Stop();
+		}
 	}
 }

@@ -183,7 +183,8 @@ namespace Rebex.Net
 
 		public SshPrivateKey(string fileName, string password)
 		{
-			using var file = new PrivateKeyFile(fileName, password);
+			// Not disposed: the key stays in use for signing.
+			var file = new PrivateKeyFile(fileName, password);
 			Key = file.Key;
 			var blob = ((KeyHostAlgorithm)file.HostKeyAlgorithms.First()).Data;
 			_publicKey = new SshPublicKey(blob);

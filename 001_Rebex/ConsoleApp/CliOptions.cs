@@ -35,3 +35,12 @@ namespace Rebex.SftpServer.ConsoleApp
 		public Switch? WebAdmin { get; set; }
 	}
 }
+
+namespace Rebex.SftpServer.ConsoleApp
+{
+	[Verb("run", HelpText = "Run the SSH/SFTP server.")]
+	public class RunCliOptions : VerbOptionsBase
+	{
+		public override string ManPageFileName => "burusftp-run";
+	}
+}

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using FluentValidation;
 using Rebex.SftpServer.Cli;
@@ -7,19 +8,18 @@ using Rebex.SftpServer.Config.YamlConfig;
 using Rebex.SftpServer.Users;
 using Serilog;
 using Serilog.Events;
-using Log = Serilog.Log;
 
 namespace Rebex.SftpServer.ConsoleApp
 {
 	public static class Program
 	{
-		private static readonly Type[] SupportedVerbs = { typeof(UserAddCliOptions), typeof(UserUpdateCliOptions) };
+		private static readonly Type[] SupportedVerbs = { typeof(RunCliOptions), typeof(UserAddCliOptions), typeof(UserUpdateCliOptions) };
 
 		public static int Main(string[] args)
 		{
 			Log.Logger = new LoggerConfiguration()
 				.MinimumLevel.Is(VerbParser.IsVerbose(args) ? LogEventLevel.Debug : LogEventLevel.Information)
-				.WriteTo.Console(restrictedToMinimumLevel: VerbParser.IsVerbose(args) ? LogEventLevel.Verbose : LogEventLevel.Warning)
+				.WriteTo.Console(restrictedToMinimumLevel: VerbParser.IsVerbose(args) ? LogEventLevel.Verbose : LogEventLevel.Warning, outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}")
 				.CreateLogger();
 			try
 			{
@@ -27,6 +27,8 @@ namespace Rebex.SftpServer.ConsoleApp
 				var verb = VerbParser.Parse<VerbOptionsBase>(SupportedVerbs, args, "burusftp");
 				switch (verb)
 				{
+					case RunCliOptions run:
+						return Run(run, args);
 					case UserAddCliOptions add:
 						return AddUser(add);
 					case UserUpdateCliOptions update:
@@ -43,14 +45,37 @@ namespace Rebex.SftpServer.ConsoleApp
 			}
 			catch (Exception ex)
 			{
-				Log.Fatal(ex, "The server program failed.");
-				Console.Error.WriteLine(ex.Message);
+				Log.Fatal(ex, "{Message:l}", ex.Message);
 				return 1;
 			}
 			finally
 			{
 				Log.CloseAndFlush();
 			}
+		}
+
+		/// <summary>
+		/// Runs the server on the configuration file, in the console or as the installed service,
+		/// logging to the server log (burusftp-server-yyyyMMdd.log) and the access log
+		/// (burusftp-audit-yyyyMMdd.log) in their configured folders.
+		/// </summary>
+		private static int Run(RunCliOptions options, string[] args)
+		{
+			var config = new YamlConfigurationRepository().Configuration.ConfigOrFail();
+			var logger = new LoggerConfiguration()
+				.MinimumLevel.Is(VerbParser.IsVerbose(args) ? LogEventLevel.Debug : LogEventLevel.Information)
+				.WriteTo.Logger(Log.Logger);
+			if (config.Logging.Server?.NormalizedLocation is string serverLogs)
+				logger.WriteTo.File(Path.Combine(serverLogs, "burusftp-server-.log"), config.Logging.Server.MinLevel, rollingInterval: RollingInterval.Day, retainedFileCountLimit: config.Logging.Server.MaxFileCount);
+			if (config.Logging.Access?.NormalizedLocation is string accessLogs)
+				logger.WriteTo.File(Path.Combine(accessLogs, "burusftp-audit-.log"), config.Logging.Access.MinLevel, rollingInterval: RollingInterval.Day, retainedFileCountLimit: config.Logging.Access.MaxFileCount);
+			Log.Logger = logger.CreateLogger();
+
+			var server = new ServerRunner(config);
+			if (options.RunAsService)
+				return new DasMulli.Win32.ServiceUtils.Win32ServiceHost(server).Run();
+			server.RunInConsole();
+			return 0;
 		}
 
 		/// <summary>The users as the configuration sets them up; the defaults while the file is missing or broken.</summary>

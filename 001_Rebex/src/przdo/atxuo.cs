@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Rebex;
+using Rebex.BuruSftp.BuruPostInstaller;
 using Rebex.SftpServer.Users;
 using Rebex.Security.Cryptography;
 using Serilog;
@@ -9,7 +10,7 @@ namespace przdo;
 
 public sealed class atxuo
 {
-	private odzqm addressFilter;
+	private CheckIpAddress addressFilter;
 
 	private uqnec sessionRegistry;
 
@@ -17,7 +18,7 @@ public sealed class atxuo
 
 	private wvgic tunnelPolicy;
 
-	public atxuo(odzqm filter, uqnec registry, oppdv auth, wvgic policy)
+	public atxuo(CheckIpAddress filter, uqnec registry, oppdv auth, wvgic policy)
 	{
 		addressFilter = filter;
 		sessionRegistry = registry;
@@ -31,7 +32,7 @@ public sealed class atxuo
 		// reads null.
 		tzetn credentials = (tzetn)e.zqpjh.xzkkx ?? new tzetn(default(CredentialType), null);
 		zqvwy context = zqvwy.rxtqq(e);
-		ILogger ilogger = new osrbx(Log.Logger, global::m.ae(13319), new object[1] { e.zqpjh.rnzss });
+		ILogger ilogger = new BoundTemplateLogger(Log.Logger, global::m.ae(13319), new object[1] { e.zqpjh.rnzss });
 		kincm request = new kincm(e.rpjsh, e.ikjbv, credentials.cvljf);
 		nakhw result = authenticator.qjofl(ilogger, request, context);
 		// Keeps any object the session already holds and takes the one from the result only when

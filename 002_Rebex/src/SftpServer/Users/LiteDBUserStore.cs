@@ -8,7 +8,7 @@ using System.Threading;
 namespace Rebex.SftpServer.Users
 {
 	// Manages user definitions.
-	internal class LiteDBUserStore : IUserStore, IUserLocator, IDisposable, ILoginHistoryStore
+	internal partial class LiteDBUserStore : IUserStore, IUserLocator, IDisposable, ILoginHistoryStore
 	{
 		/// <summary>
 		/// Same index name is used on both collections; EnsureIndex drops any other non-_id index,

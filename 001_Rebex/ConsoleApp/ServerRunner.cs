@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DasMulli.Win32.ServiceUtils;
+using przdo;
+using Rebex.Net.Servers;
+using Rebex.SftpServer.Config.RuntimeConfig;
+using Rebex.SftpServer.Config.YamlConfig;
+using Rebex.SftpServer.KeyManagement;
+using Rebex.SftpServer.Users;
+using Serilog;
+
+namespace Rebex.SftpServer.ConsoleApp
+{
+	/// <summary>
+	/// The server as its configuration sets it up: the user store, the lockout, the IP filter and the
+	/// tunnel policy behind the handlers, the host keys and the bindings.
+	/// </summary>
+	internal sealed class ServerRunner : IWin32Service
+	{
+		private readonly ServerConfiguration _config;
+		private LiteDBUserStore _store;
+		private SshServer _server;
+
+		public ServerRunner(ServerConfiguration config)
+		{
+			_config = config;
+		}
+
+		public string ServiceName => ServiceAccountHelper.SftpServiceName;
+
+		public void Start(string[] startupArguments, ServiceStoppedCallback serviceStoppedCallback)
+		{
+			_store = new LiteDBUserStore(AppPaths.UserDatabaseFileName);
+			var users = new UserManager(() => new OnSaveValidator(_config.Users), _config.Users, _store);
+			var lockout = new AccountLockoutService(_store, _config.AccountLockoutPolicy);
+
+			var ssh = _config.Ssh;
+			_server = new SshServer(ssh.EncryptionAlgorithms.Concat(ssh.KexAlgorithms).Concat(ssh.MacAlgorithms).Concat(ssh.HostKeyAlgorithms));
+			var handlers = new atxuo(_config.IPFilter.Check, new uqnec(_server.Sessions), new oppdv(_store, lockout, users.ValidateLocalPassword), new wvgic(_config.SshTunneling));
+			_server.Authentication += handlers.xnljt;
+			_server.Connecting += handlers.jgsku;
+			_server.ErrorOccurred += handlers.cpyel;
+			_server.SessionClosed += handlers.mefnt;
+			_server.TunnelRequested += handlers.flzli;
+
+			foreach (var key in new SshKeyManager(Log.Logger, _config.Keys).Keys)
+			{
+				try
+				{
+					_server.AddHostKey(key.Key);
+				}
+				catch (NotSupportedException ex)
+				{
+					Log.Warning("Host key {Path:l} is not used: {Message:l}", key.Location, ex.Message);
+				}
+			}
+
+			foreach (var binding in _config.Bindings)
+				foreach (var endPoint in Resolve(binding.Endpoint))
+					_server.Bind(endPoint);
+			_server.Start();
+			foreach (var endPoint in _server.EndPoints)
+			{
+				Console.WriteLine($"Listening on {endPoint}");
+				Log.Information("Listening on {EndPoint}", endPoint);
+			}
+		}
+
+		private static IPEndPoint[] Resolve(EndPoint endPoint) => endPoint switch
+		{
+			IPEndPoint ip => new[] { ip },
+			DnsEndPoint dns => Dns.GetHostAddresses(dns.Host).Select(a => new IPEndPoint(a, dns.Port)).ToArray(),
+			_ => throw new NotSupportedException(endPoint.ToString())
+		};
+
+		public void Stop()
+		{
+			_server?.Dispose();
+			_store?.Dispose();
+		}
+
+		/// <summary>Runs in this console until Ctrl+C or SIGTERM.</summary>
+		public void RunInConsole()
+		{
+			using var stopped = new ManualResetEventSlim();
+			using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stopped.Set(); });
+			using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stopped.Set(); });
+			Start(Array.Empty<string>(), stopped.Set);
+			Console.WriteLine("Press CTRL+C to exit");
+			stopped.Wait();
+			Stop();
+		}
+	}
+}
