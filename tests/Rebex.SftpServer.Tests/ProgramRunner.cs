@@ -21,6 +21,7 @@ namespace Rebex.SftpServer.Tests
 
 		public static string Server => Path.Combine(Root, "001_Rebex/ConsoleApp/bin", Configuration, "net10.0/Rebex.SftpServer.ConsoleApp.dll");
 		public static string WebAdmin => Path.Combine(Root, "002_Rebex/bin", Configuration, "net10.0/Rebex.SftpServer.AdminWeb.dll");
+		public static string Launcher => Path.Combine(Root, "003_RebexPsLaunchLauncher/bin", Configuration, "net10.0/Rebex.PsLaunch.Launcher.dll");
 
 		private static string Configuration => AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
 
