@@ -17,10 +17,12 @@ namespace Rebex.SftpServer.ConsoleApp
 
 		public static int Main(string[] args)
 		{
-			Log.Logger = new LoggerConfiguration()
+			var logger = new LoggerConfiguration()
 				.MinimumLevel.Is(VerbParser.IsVerbose(args) ? LogEventLevel.Debug : LogEventLevel.Information)
-				.WriteTo.Console(restrictedToMinimumLevel: VerbParser.IsVerbose(args) ? LogEventLevel.Verbose : LogEventLevel.Warning, outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}")
-				.CreateLogger();
+				.WriteTo.Console(restrictedToMinimumLevel: VerbParser.IsVerbose(args) ? LogEventLevel.Verbose : LogEventLevel.Warning, outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}");
+			if (VerbParser.LogToFile(args) is string logFile)
+				logger.WriteTo.File(logFile);
+			Log.Logger = logger.CreateLogger();
 			try
 			{
 				PluginRegistration.RegisterPlugins();
