@@ -187,7 +187,7 @@ namespace Rebex.Net.Servers
 			{
 				case RsaKey rsa:
 					var pair = new Rsa.KeyPair();
-					int size = (rsa.Modulus.GetBitLength() is var bits ? (int)(bits + 7) / 8 : 0);
+					int size = (int)(rsa.Modulus.GetBitLength() + 7) / 8;
 					pair.ImportParameters(new RSAParameters
 					{
 						Modulus = Bytes(rsa.Modulus, size),

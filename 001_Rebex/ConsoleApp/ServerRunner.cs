@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DasMulli.Win32.ServiceUtils;
 using przdo;
 using Rebex.Net.Servers;
 using Rebex.SftpServer.Config.RuntimeConfig;
+using Rebex.SftpServer.Config.ServerConfig;
 using Rebex.SftpServer.Config.YamlConfig;
 using Rebex.SftpServer.KeyManagement;
 using Rebex.SftpServer.Users;
@@ -59,7 +59,8 @@ namespace Rebex.SftpServer.ConsoleApp
 			}
 
 			foreach (var binding in _config.Bindings)
-				foreach (var endPoint in Resolve(binding.Endpoint))
+				foreach (var endPoint in NetHelper.ResolveEndPoints(binding.Endpoint).GetAwaiter().GetResult()
+				         ?? throw new InvalidOperationException($"Binding {binding.Endpoint} could not be resolved."))
 					_server.Bind(endPoint);
 			_server.Start();
 			foreach (var endPoint in _server.EndPoints)
@@ -68,13 +69,6 @@ namespace Rebex.SftpServer.ConsoleApp
 				Log.Information("Listening on {EndPoint}", endPoint);
 			}
 		}
-
-		private static IPEndPoint[] Resolve(EndPoint endPoint) => endPoint switch
-		{
-			IPEndPoint ip => new[] { ip },
-			DnsEndPoint dns => Dns.GetHostAddresses(dns.Host).Select(a => new IPEndPoint(a, dns.Port)).ToArray(),
-			_ => throw new NotSupportedException(endPoint.ToString())
-		};
 
 		public void Stop()
 		{
