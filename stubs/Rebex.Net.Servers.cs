@@ -1,11 +1,12 @@
 // Stand-in for the SSH/SFTP server library of Rebex.Net.Servers, which cannot be had here. The SSH
 // protocol (key exchange, host keys, password and public-key authentication, port forwarding) is
-// handed on to Microsoft.DevTunnels.Ssh; the server raises its events under the names the handlers
-// use. No served package provides an SFTP file subsystem: its request, like shell and exec, is
-// refused.
+// handed on to Microsoft.DevTunnels.Ssh; local forwards are connected here. The server raises its
+// events under the names the handlers use. No served package provides an SFTP file subsystem: its
+// request, like shell and exec, is refused.
 using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
+using System.Reflection;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using Microsoft.DevTunnels.Ssh;
@@ -276,6 +277,13 @@ namespace Rebex.Net.Servers
 			ssh.Authenticating += (_, e) => Authenticate(session, connecting.kfvxw, e);
 			ssh.Request += (_, e) => OnSessionRequest(session, e);
 			ssh.ChannelOpening += (_, e) => OnChannelOpening(session, e);
+			// Local forwardings are connected by ConnectAsync: a connection of the port forwarding service's
+			// own that fails ends the client's session, as Refused tells.
+			ssh.ServiceActivated += (_, service) =>
+			{
+				if (service is PortForwardingService forwarding)
+					forwarding.ForwardConnectionsToLocalPorts = false;
+			};
 			var closed = new TaskCompletionSource<Exception>();
 			ssh.Closed += (_, e) => closed.TrySetResult(e.Exception);
 			Exception error;
@@ -347,8 +355,13 @@ namespace Rebex.Net.Servers
 			if (e.Request.ChannelType == "direct-tcpip")
 			{
 				var forward = e.Request.ConvertTo<PortForwardChannelOpenMessage>();
-				if (!Tunnel(session, TunnelKind.LocalForward, forward.Host, (int)forward.Port))
+				if (Tunnel(session, TunnelKind.LocalForward, forward.Host, (int)forward.Port))
+					e.OpeningTask = ConnectAsync(e.Channel, forward.Host, (int)forward.Port, e.Cancellation);
+				else
+				{
+					Refused(e.Channel);
 					e.FailureReason = SshChannelOpenFailureReason.AdministrativelyProhibited;
+				}
 			}
 			else if (e.Request.ChannelType == SshChannel.SessionChannelType)
 			{
@@ -356,6 +369,39 @@ namespace Rebex.Net.Servers
 				e.Channel.Request += (_, r) => r.IsAuthorized = false;
 			}
 		}
+
+		/// <summary>Connects a local forwarding's channel to its end point and relays between the two until either ends.</summary>
+		private static async Task<ChannelMessage> ConnectAsync(SshChannel channel, string host, int port, CancellationToken cancellation)
+		{
+			var tcp = new TcpClient();
+			try
+			{
+				await tcp.ConnectAsync(host, port, cancellation);
+			}
+			catch (SocketException ex)
+			{
+				tcp.Dispose();
+				Refused(channel);
+				return new ChannelOpenFailureMessage { ReasonCode = SshChannelOpenFailureReason.ConnectFailed, Description = ex.Message };
+			}
+			_ = RelayAsync(tcp, new SshStream(channel));
+			return new ChannelOpenConfirmationMessage();
+		}
+
+		private static async Task RelayAsync(TcpClient tcp, SshStream channel)
+		{
+			using (tcp)
+			using (channel)
+				await Task.WhenAny(tcp.GetStream().CopyToAsync(channel), channel.CopyToAsync(tcp.GetStream()));
+		}
+
+		/// <summary>
+		/// The protocol library disposes a channel it refuses, and the disposal sends SSH_MSG_CHANNEL_CLOSE
+		/// for the client's channel number, which the client freed on the refusal; OpenSSH then ends the
+		/// whole session. Marking the channel closed by the client beforehand keeps that message back.
+		/// </summary>
+		private static void Refused(SshChannel channel) =>
+			typeof(SshChannel).GetField("remoteClosed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(channel, true);
 
 		public void Dispose()
 		{

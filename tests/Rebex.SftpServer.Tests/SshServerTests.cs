@@ -59,32 +59,55 @@ namespace Rebex.SftpServer.Tests
 			Assert.Equal(0, runner.Run(ProgramRunner.Server, "user", "add", "bob", "--password", "pw").ExitCode);
 			var allowed = new TcpListener(IPAddress.Loopback, 0);
 			allowed.Start();
-			int allowedPort = ((IPEndPoint)allowed.LocalEndpoint).Port;
-			var (server, port) = StartServer(runner, $"ipFilter:\n  allow: [127.0.0.0/8]\n  deny: [127.0.0.2]\nsshTunneling:\n  enabled: true\n  bindings:\n    - ipAddress: 127.0.0.1\n      port: {allowedPort}\n");
+			int allowedPort = ((IPEndPoint)allowed.LocalEndpoint).Port, unusedPort = ProgramRunner.FreePort();
+			var (server, port) = StartServer(runner, $"ipFilter:\n  allow: [127.0.0.0/8]\n  deny: [127.0.0.2]\nsshTunneling:\n  enabled: true\n  bindings:\n    - ipAddress: 127.0.0.1\n      port: {allowedPort}\n    - ipAddress: 127.0.0.1\n      port: {unusedPort}\n");
 
 			Assert.Equal(0, Banner(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0), port).Length);
 			Assert.StartsWith("SSH-2.0-", Banner(new IPEndPoint(IPAddress.Loopback, 0), port));
 
-			using var client = new SshClient(Password(port, "bob", "pw"));
-			client.Connect();
-			Assert.Equal("ping", Forward(client, allowedPort, () =>
+			// OpenSSH ends its session on a message for a channel that it freed: a forward refused by the
+			// policy, or to an end point where nothing listens, leaves the session and its other forwards working.
+			int refusedLocal = ProgramRunner.FreePort(), unusedLocal = ProgramRunner.FreePort(), allowedLocal = ProgramRunner.FreePort();
+			using var ssh = OpenSsh(port, "bob", "pw", Path.Combine(runner.ConfigDir, "askpass"),
+				$"{refusedLocal}:127.0.0.1:{ProgramRunner.FreePort()}", $"{unusedLocal}:127.0.0.1:{unusedPort}", $"{allowedLocal}:127.0.0.1:{allowedPort}");
+			ProgramRunner.WaitForPort(refusedLocal);
+			Assert.Equal("", Forward(refusedLocal, () => { }));
+			Assert.Equal("", Forward(unusedLocal, () => { }));
+			Assert.Equal("ping", Forward(allowedLocal, () =>
 			{
 				using var peer = allowed.AcceptTcpClient();
 				var buffer = new byte[4];
 				peer.GetStream().ReadExactly(buffer);
 				peer.GetStream().Write(buffer);
 			}));
-			Assert.Equal("", Forward(client, ProgramRunner.FreePort(), () => { }));
 			allowed.Stop();
 
 			using var sftp = new SftpClient(Password(port, "bob", "pw"));
 			Assert.ThrowsAny<SshException>(() => sftp.Connect());
 
-			client.Disconnect();
+			ssh.Kill();
+			ssh.WaitForExit();
 			Thread.Sleep(500);
 			server.Kill();
 			server.WaitForExit();
 			Assert.Contains("<14244>", File.ReadAllText(Directory.GetFiles(Path.Combine(runner.ConfigDir, "logs"), "burusftp-server-*.log").Single()));
+		}
+
+		/// <summary>OpenSSH's client, signed in by password, with the given local forwards.</summary>
+		private static Process OpenSsh(int port, string user, string password, string askPass, params string[] forwards)
+		{
+			File.WriteAllText(askPass, $"#!/bin/sh\necho {password}\n");
+			File.SetUnixFileMode(askPass, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+			var info = new ProcessStartInfo("ssh") { UseShellExecute = false, RedirectStandardError = true };
+			foreach (var arg in new[] { "-F", "/dev/null", "-N", "-p", port.ToString(), "-o", "StrictHostKeyChecking=no", "-o", "UserKnownHostsFile=/dev/null" })
+				info.ArgumentList.Add(arg);
+			foreach (var forward in forwards)
+				info.ArgumentList.Add("-L" + forward);
+			info.ArgumentList.Add(user + "@127.0.0.1");
+			info.Environment["SSH_ASKPASS"] = askPass;
+			info.Environment["SSH_ASKPASS_REQUIRE"] = "force";
+			info.Environment["DISPLAY"] = ":0";
+			return Process.Start(info);
 		}
 
 		private static string Banner(IPEndPoint from, int port)
@@ -99,36 +122,24 @@ namespace Rebex.SftpServer.Tests
 			return Encoding.ASCII.GetString(buffer, 0, read);
 		}
 
-		/// <summary>Sends "ping" through a local port forwarding to the target port and gives what comes back.</summary>
-		private static string Forward(SshClient client, int targetPort, Action peer)
+		/// <summary>Sends "ping" to a forwarded local port and gives what comes back.</summary>
+		private static string Forward(int localPort, Action peer)
 		{
-			int localPort = ProgramRunner.FreePort();
-			var forward = new ForwardedPortLocal("127.0.0.1", (uint)localPort, "127.0.0.1", (uint)targetPort);
-			client.AddForwardedPort(forward);
-			forward.Start();
+			var serving = Task.Run(peer);
+			using var tcp = new TcpClient("127.0.0.1", localPort) { ReceiveTimeout = 5000 };
+			var buffer = new byte[4];
+			int read = 0, n;
 			try
 			{
-				var serving = Task.Run(peer);
-				using var tcp = new TcpClient("127.0.0.1", localPort) { ReceiveTimeout = 5000 };
 				tcp.GetStream().Write("ping"u8);
-				var buffer = new byte[4];
-				int read = 0, n;
-				try
-				{
-					while (read < 4 && (n = tcp.GetStream().Read(buffer, read, 4 - read)) > 0)
-						read += n;
-				}
-				catch (IOException)
-				{
-				}
-				serving.Wait(5000);
-				return Encoding.ASCII.GetString(buffer, 0, read);
+				while (read < 4 && (n = tcp.GetStream().Read(buffer, read, 4 - read)) > 0)
+					read += n;
 			}
-			finally
+			catch (IOException)
 			{
-				forward.Stop();
-				client.RemoveForwardedPort(forward);
 			}
+			serving.Wait(5000);
+			return Encoding.ASCII.GetString(buffer, 0, read);
 		}
 	}
 }
