@@ -36,10 +36,14 @@ namespace Rebex.SftpServer.Tests
 			await web.Login("admin", "S3cret!");
 			var keys = (await web.Post("Api/ParsePublicKey", $"\"{Convert.ToBase64String(File.ReadAllBytes(clientKey + ".pub"))}\"")).Body;
 			Assert.Equal(HttpStatusCode.OK, (await web.Post("Api/EditUser", $"{{\"username\":\"alice\",\"passwordSet\":true,\"paths\":[],\"passwordAuth\":1,\"publicKeyAuth\":1,\"publicKeys\":{keys}}}")).Status);
-			var (server, port) = StartServer(runner, "ipFilter:\n  allow: [127.0.0.0/8]\nsecurity:\n  accountLockoutPolicy:\n    threshold: 2\n");
+			var (server, port) = StartServer(runner, "ipFilter:\n  allow: [127.0.0.0/8]\nsecurity:\n  accountLockoutPolicy:\n    threshold: 2\nssh:\n  encryptionAlgorithms: [__MODERN]\n");
 
 			using (var client = new SshClient(Password(port, "alice", "pw")))
 				client.Connect();
+			var cbcOnly = Password(port, "alice", "pw");
+			foreach (var name in cbcOnly.Encryptions.Keys.Where(name => name != "aes256-cbc").ToList())
+				cbcOnly.Encryptions.Remove(name);
+			Assert.ThrowsAny<SshException>(() => new SshClient(cbcOnly).Connect());
 			using (var client = new SshClient("127.0.0.1", port, "alice", new PrivateKeyFile(clientKey)))
 				client.Connect();
 

@@ -36,6 +36,8 @@ namespace Rebex.SftpServer.Tests
 
 			var carol = new WebClient(web.BaseAddress);
 			Assert.Contains("\"username\":\"carol\"", (await carol.Login("carol", "pw2")).Body);
+			Assert.Equal(HttpStatusCode.OK, (await web.Post("Api/EditUser", "{\"username\":\"carol\",\"passwordSet\":true,\"paths\":[],\"passwordAuth\":1,\"publicKeyAuth\":2,\"roles\":[\"webadmin\"]}")).Status);
+			Assert.Contains("Login is not supported", (await new WebClient(web.BaseAddress).Login("carol", "pw2")).Body);
 
 			Assert.Equal(HttpStatusCode.OK, (await web.Send(HttpMethod.Delete, "Api/RemoveUser?username=carol")).Status);
 			Assert.DoesNotContain("carol", (await web.Get("Api/GetUsers")).Body);

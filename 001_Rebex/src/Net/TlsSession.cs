@@ -207,7 +207,7 @@ namespace Rebex.Net
 		}
 
 		/// <summary>
-		/// Performs session pool cleaning - when at least 60 seconds passed since start and there are at least 100 sessions in the pool,
+		/// Performs session pool cleaning - when at least 60 seconds passed since start or the last cleaning and there are at least 100 sessions in the pool,
 		/// never reused sessions idle for over 5 minutes are removed, as well as other sessions idle for over 30 minutes,
 		/// older than 24 hours counted from first use, or with an expired PSK ticket.
 		/// </summary>
@@ -223,6 +223,7 @@ namespace Rebex.Net
 				// Pools with fewer than 100 entries are left alone regardless of session age.
 				if (_cache.Count < 100)
 					return;
+				_lastRemoved = now;
 
 				// IDs are collected first because a Hashtable cannot be changed while its Values
 				// are being enumerated.

@@ -63,7 +63,7 @@ public static class evprk
         // Unlike the helpers above, this replaces every match and writes even when nothing
         // matched. First throws if endPoints is empty, and only the first endpoint is used.
         var updated = Regex.Replace(content, m.ae(9323),
-            m.ae(9291) + endPoints.Select(endPoint => $"{endPoint.feovi()}").First());
+            m.ae(9291) + endPoints.Select(endPoint => $"{endPoint.feovi()}").First(), RegexOptions.Multiline);
         File.WriteAllText(path, updated);
     }
 

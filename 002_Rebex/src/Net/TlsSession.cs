@@ -150,6 +150,7 @@ namespace Rebex.Net
 				{
 					return;
 				}
+				_lastRemoved = count;
 				ArrayList toRemove = new ArrayList();
 				foreach (TlsSession ses in _cache.Values)
 				{

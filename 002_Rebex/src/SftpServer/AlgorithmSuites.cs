@@ -22,8 +22,8 @@ namespace Rebex.SftpServer
 		{
 			var names = new Dictionary< string, string[] >();
 
-			names.Add( ModernMacro			,new[] { "aes256-gcm@openssh.com", "aes128-gcm@openssh.com", "aes256-ctr", "aes256-cbc", "aes192-ctr", "aes192-cbc", "aes128-ctr", "aes128-cbc", "chacha20-poly1305@openssh.com", "twofish256-ctr", "twofish192-ctr", "twofish128-ctr" } );
-			names.Add( IntermediateMacro	,new[] { ModernMacro, "twofish256-cbc", "twofish192-cbc", "twofish128-cbc", "twofish-cbc", "3des-ctr", "3des-cbc" } );
+			names.Add( ModernMacro			,new[] { "aes256-gcm@openssh.com", "aes128-gcm@openssh.com", "aes256-ctr", "aes192-ctr", "aes128-ctr", "chacha20-poly1305@openssh.com", "twofish256-ctr", "twofish192-ctr", "twofish128-ctr" } );
+			names.Add( IntermediateMacro	,new[] { ModernMacro, "aes256-cbc", "aes192-cbc", "aes128-cbc", "twofish256-cbc", "twofish192-cbc", "twofish128-cbc", "twofish-cbc", "3des-ctr", "3des-cbc" } );
 			names.Add( AllMacro				,new[] { IntermediateMacro, "arcfour256", "arcfour128", "arcfour", "blowfish-ctr", "blowfish-cbc" } );
 
 			Encryption = new AlgorithmSuite( names );

@@ -320,7 +320,7 @@ namespace Rebex.IO.Compression {
         
         public new int ProgressPercentage {
             get {
-                return base.ProgressPercentage;
+                return Rebex.IO.Compression.ZipShrinkProgressEventArgs.GetProgressPercentage(this._bytesProcessed, this._bytesTotal);
             }
         }
         

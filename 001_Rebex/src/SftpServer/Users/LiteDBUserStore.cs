@@ -58,12 +58,13 @@ namespace Rebex.SftpServer.Users
 			catch (UnauthorizedAccessException x)
 			{
 				_ = Log.Fatal(x, "Unable to access user database file. Please ensure the service/application user has read/write access to the config folder and all files within.");
+				_db.Dispose();
 				throw;
 			}
 			catch
 			{
-				// Any failure other than access denial releases the database file before
-				// rethrowing, since the caller never receives the half-built store.
+				// Any other failure also releases the database file before rethrowing, since the
+				// caller never receives the half-built store.
 				_db.Dispose();
 				throw;
 			}
@@ -98,9 +99,9 @@ namespace Rebex.SftpServer.Users
 			if (!TryGetUser(username, out User? u))
 				return false;
 
-			// History is removed by the stored username, not the caller's spelling, because the
-			// primary key keeps its original case.
-			_ = _userLoginHistory.Delete(u.Username);
+			// History is removed by the case-insensitive username, because it may have been saved
+			// under another spelling than the stored user's.
+			_ = _userLoginHistory.Delete(UsernameLookupQuery(u.Username));
 			return _users.Delete(u.Username);
 		}
 

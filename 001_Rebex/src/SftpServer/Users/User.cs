@@ -138,10 +138,12 @@ namespace Rebex.SftpServer.Users
 
             // The longest matching virtual prefix wins, so nested mappings override their parents.
             // With "/" mapped to C:\root and "/docs" mapped to D:\docs, "/docs/a/b.txt" picks
-            // "/docs" (length 5) and gives D:\docs\a\b.txt.
+            // "/docs" (length 5) and gives D:\docs\a\b.txt. A prefix counts only up to a "/", so
+            // "/docs" does not match "/docsx".
             var m =
                 this.PathMappings.Where(pm => virtualPath.StartsWith(pm.VirtualPath,
-                        StringComparison.InvariantCultureIgnoreCase))
+                        StringComparison.InvariantCultureIgnoreCase)
+                        && (virtualPath.Length == pm.VirtualPath.Length || pm.VirtualPath.EndsWith("/") || virtualPath[pm.VirtualPath.Length] == '/'))
                     .OrderByDescending(pm => pm.VirtualPath.Length)
                     .FirstOrDefault();
 

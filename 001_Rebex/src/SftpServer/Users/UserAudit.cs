@@ -27,15 +27,15 @@ namespace Rebex.SftpServer.Users
                 {
                     switch (u.PasswordAuthMode)
                     {
-                        case PasswordAuthMode.WithPassword:
+                        case PasswordAuthMode.Local:
                             if (!u.HasPasswordSet)
                             {
                                 u.PasswordAuth = AuthenticationMode.Disabled;
                                 saveChanges = true;
                             }
                             break;
-                        case PasswordAuthMode.WindowsAndPassword:
-                        case PasswordAuthMode.Windows:
+                        case PasswordAuthMode.WindowsNetwork:
+                        case PasswordAuthMode.WindowsInteractive:
                             if (u.WindowsAccount == null)
                             {
                                 u.PasswordAuth = AuthenticationMode.Disabled;

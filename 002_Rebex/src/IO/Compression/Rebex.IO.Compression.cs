@@ -451,7 +451,7 @@ namespace Rebex.IO.Compression
 		{
 			get
 			{
-				return base.ProgressPercentage;
+				return GetProgressPercentage(_bytesProcessed, _bytesTotal);
 			}
 		}
 
@@ -494,8 +494,7 @@ namespace Rebex.IO.Compression
 		/// <summary>
 		/// Adds the increment to both the item and overall byte counters. It returns true only for
 		/// current-item bytes, and then only when the item percentage or the overall percentage
-		/// changed. ProgressPercentage comes from the base and stays fixed until Clone recomputes
-		/// it, so in practice only the item percentage can change the result.
+		/// changed.
 		/// </summary>
 		internal bool SetNewBytesProcessed(long incrementBytes, bool currentItemBytes)
 		{

@@ -56,12 +56,13 @@ namespace Rebex.SftpServer.Users
 			catch (UnauthorizedAccessException ex)
 			{
 				Log.Error(ex, "Unable to access user database file. Please ensure the service/application user has read/write access to the config folder and all files within.");
+				_db.Dispose();
 				throw;
 			}
 			catch
 			{
-				// Only reached for failures other than access errors; the database is released so
-				// the file is not left open by a half-built store.
+				// Other failures release the database too, so the file is not left open by a
+				// half-built store.
 				_db.Dispose();
 				throw;
 			}
@@ -158,9 +159,9 @@ namespace Rebex.SftpServer.Users
 			var success = this.TryGetUser(username, out var user);
 			if (success)
 			{
-				// Login history is removed first, keyed by the stored username casing, since both
-				// collections use the username as id.
-				_userLoginHistory.Delete(new BsonValue(user!.Username));
+				// Login history is removed first, matched ignoring case, since it may have been saved
+				// under another spelling than the stored user's.
+				_userLoginHistory.DeleteMany(UsernameLookupQuery(user!.Username));
 				success = _users.Delete(new BsonValue(user!.Username));
 			}
 			return success;

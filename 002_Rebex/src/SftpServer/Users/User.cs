@@ -198,10 +198,11 @@ namespace Rebex.SftpServer.Users
             if (PathMappings.Count == 0)
                 return null;
 
-            // find most matching mapping, order by longest => fist
+            // find most matching mapping, order by longest => fist; a prefix counts only up to a "/"
             var match = PathMappings
                 .Where(pm =>
-                    virtualPath.StartsWith(pm.VirtualPath, StringComparison.InvariantCultureIgnoreCase))
+                    virtualPath.StartsWith(pm.VirtualPath, StringComparison.InvariantCultureIgnoreCase)
+                    && (virtualPath.Length == pm.VirtualPath.Length || pm.VirtualPath.EndsWith("/") || virtualPath[pm.VirtualPath.Length] == '/'))
                 .OrderByDescending(pm => pm.VirtualPath.Length).FirstOrDefault();
 
             if (match == null)

@@ -134,11 +134,12 @@ namespace Rebex.Net.Servers.Core
 		}
 
 		/// <summary>
-		/// Copies the stored objects as they are, without passing them through Convert.
+		/// Copies the users as the enumerator gives them, so stored objects that are not a T pass through Convert.
 		/// </summary>
 		void ICollection<T>.CopyTo(T[] array, int index)
 		{
-			this._users.Values.CopyTo(array, index);
+			foreach (T user in this)
+				array[index++] = user;
 		}
 
 		/// <summary>
@@ -246,7 +247,7 @@ namespace Rebex.Net.Servers.Core
 				_inner.Dispose();
 			}
 
-			object IEnumerator.Current => _inner.Current;
+			object IEnumerator.Current => ((IEnumerator<T>)this).Current;
 
 			bool IEnumerator.MoveNext()
 			{

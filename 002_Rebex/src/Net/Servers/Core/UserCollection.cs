@@ -99,8 +99,9 @@ namespace Rebex.Net.Servers.Core
 		/// <param name="index">The index in the target array at which copying begins.</param>
 		void ICollection<T>.CopyTo(T[] array, int index)
 		{
-			// Copies the stored values without converting them, unlike the enumerator.
-			_users.Values.CopyTo(array, index);
+			// Copies the users as the enumerator gives them, converted where needed.
+			foreach (T user in this)
+				array[index++] = user;
 		}
 
 		public int Count => _users.Count;
@@ -160,9 +161,9 @@ namespace Rebex.Net.Servers.Core
 			void IDisposable.Dispose() => _inner.Dispose();
 
 			/// <summary>
-			/// The non-generic Current returns the stored user unconverted.
+			/// The non-generic Current gives the same converted user as the typed one.
 			/// </summary>
-			object IEnumerator.Current => _inner.Current;
+			object IEnumerator.Current => ((IEnumerator<T>)this).Current;
 
 			bool IEnumerator.MoveNext() => _inner.MoveNext();
 

@@ -73,9 +73,6 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
 			switch (authenticationResult.Type)
 			{
 				case MultiFactorAuthenticationResultType.Accept:
-				// A partial acceptance is treated the same as a full one, because only a single
-				// password credential is offered.
-				case MultiFactorAuthenticationResultType.AcceptPartially:
 					// Only users holding the "webadmin" role receive a session; a correct password
 					// alone is not enough.
 					if (!authenticationResult.User.Roles.Contains("webadmin"))
@@ -109,6 +106,9 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
 					ModelState.AddModelError("username", "Account is locked");
 					return BadRequest(ModelState);
 
+				// A partial acceptance needs a further factor, such as a public key, that this sign-in
+				// cannot take.
+				case MultiFactorAuthenticationResultType.AcceptPartially:
 				case MultiFactorAuthenticationResultType.NotSupported:
 					ModelState.AddModelError("username", "Login is not supported");
 

@@ -83,9 +83,12 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
         }
 
         [HttpGet]
-        public PhysicalFileResult GetLog(DateTime date, LogType logType)
+        public IActionResult GetLog(DateTime date, LogType logType)
         {
             var path = GetLogLocation(logType);
+            // A log type with no configured location has no logs.
+            if (path == null)
+                return NotFound();
             // FillSelectors puts the date into the {Date} part, matching the names listed by
             // GetDates.
             var file = LogFileTemplates[logType].FillSelectors(date);

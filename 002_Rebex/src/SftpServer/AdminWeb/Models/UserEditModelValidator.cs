@@ -21,10 +21,10 @@ namespace Rebex.SftpServer.AdminWeb.Models
             RuleFor(u => u.Username).NotEmpty();
 
             // Each mapping must be non-null and its virtual path unique ignoring case;
-            // ReferenceEquals keeps an entry from matching itself.
+            // ReferenceEquals keeps an entry from matching itself, and a null entry is left to NotNull.
             RuleForEach(u => u.Paths)
                 .NotNull()
-                .Must((u, pm) => !u.Paths.Any(pmx => !ReferenceEquals(pmx, pm) && string.Equals(pmx.VirtualPath, pm.VirtualPath, StringComparison.InvariantCultureIgnoreCase)))
+                .Must((u, pm) => !u.Paths.Any(pmx => !ReferenceEquals(pmx, pm) && string.Equals(pmx?.VirtualPath, pm?.VirtualPath, StringComparison.InvariantCultureIgnoreCase)))
                 .WithMessage("Virtual path has already been defined")
                 .SetValidator(new PathMappingValidator());
 

@@ -25,8 +25,8 @@ namespace Rebex.SftpServer.Config.RuntimeConfig
                 PlatformID.Unix => true,
                 _ => false
             };
-        public static StringComparer PathComparer { get; } = IsPathCaseSensitive ? StringComparer.InvariantCulture : StringComparer.InvariantCultureIgnoreCase;
-        public static StringComparison PathComparison { get; } = IsPathCaseSensitive ? StringComparison.InvariantCulture : StringComparison.InvariantCultureIgnoreCase;
+        public static StringComparer PathComparer { get; } = IsPathCaseSensitive ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase;
+        public static StringComparison PathComparison { get; } = IsPathCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 
         private string _virtualPath;
         private string _physicalPath;
