@@ -40,102 +40,102 @@ namespace Rebex
 	{
 		internal ServerSession(int id, EndPoint remoteEndPoint)
 		{
-			rnzss = id;
-			jdrao = remoteEndPoint;
+			Id = id;
+			RemoteEndPoint = remoteEndPoint;
 		}
 
 		/// <summary>The session's number.</summary>
-		public int rnzss { get; }
+		public int Id { get; }
 		/// <summary>The user name the client authenticates as.</summary>
-		public string iehuc { get; internal set; }
+		public string UserName { get; internal set; }
 		/// <summary>The client's end point.</summary>
-		public EndPoint jdrao { get; }
+		public EndPoint RemoteEndPoint { get; }
 		/// <summary>The state the authentication handler keeps between attempts.</summary>
-		public object xzkkx { get; internal set; }
+		public object AuthenticationState { get; internal set; }
 		/// <summary>The access token the session was granted.</summary>
-		public object scwif { get; internal set; }
+		public object AccessToken { get; internal set; }
 	}
 
 	/// <summary>An authentication attempt, to be accepted, accepted in part or rejected.</summary>
-	public sealed class vlzcy : EventArgs
+	public sealed class AuthenticationRequestEventArgs : EventArgs
 	{
-		internal vlzcy(ServerSession session, string username, ServerSshAuthenticationEventArgs offered)
+		internal AuthenticationRequestEventArgs(ServerSession session, string username, ServerSshAuthenticationEventArgs offered)
 		{
-			zqpjh = session;
-			rpjsh = username;
-			ikjbv = offered;
+			Session = session;
+			UserName = username;
+			Offered = offered;
 		}
 
-		public ServerSession zqpjh { get; }
-		public string rpjsh { get; }
-		public ServerSshAuthenticationEventArgs ikjbv { get; }
+		public ServerSession Session { get; }
+		public string UserName { get; }
+		public ServerSshAuthenticationEventArgs Offered { get; }
 		/// <summary>A message for the client when the attempt is rejected.</summary>
-		public string qysjv { get; set; }
+		public string Message { get; set; }
 		internal bool Accepted { get; private set; }
 
-		public void zvssa(object accessToken, object state)
+		public void Accept(object accessToken, object state)
 		{
-			zqpjh.scwif = accessToken;
-			zqpjh.xzkkx = state;
+			Session.AccessToken = accessToken;
+			Session.AuthenticationState = state;
 			Accepted = true;
 		}
 
 		/// <summary>This credential is right but another is needed: it is remembered and the attempt fails.</summary>
-		public void xhugh(object state) => zqpjh.xzkkx = state;
+		public void AcceptPartially(object state) => Session.AuthenticationState = state;
 
-		public void ppbrg() => Accepted = false;
+		public void Reject() => Accepted = false;
 	}
 
-	/// <summary>A client connecting; set toqsr to false to refuse it.</summary>
-	public sealed class igmll : EventArgs
+	/// <summary>A client connecting; set Allow to false to refuse it.</summary>
+	public sealed class ConnectingEventArgs : EventArgs
 	{
-		internal igmll(IPAddress address) { kfvxw = address; }
-		public IPAddress kfvxw { get; }
-		public bool toqsr { get; set; } = true;
+		internal ConnectingEventArgs(IPAddress address) { Address = address; }
+		public IPAddress Address { get; }
+		public bool Allow { get; set; } = true;
 	}
 
-	/// <summary>An error of the server or of a session (srvgw is null for the server's own).</summary>
-	public sealed class gtnhu : EventArgs
+	/// <summary>An error of the server or of a session (Session is null for the server's own).</summary>
+	public sealed class ServerErrorEventArgs : EventArgs
 	{
-		internal gtnhu(Exception exception, ServerSession session, string operation)
+		internal ServerErrorEventArgs(Exception exception, ServerSession session, string operation)
 		{
-			kzavg = exception;
-			srvgw = session;
-			rkmfr = operation;
+			Error = exception;
+			Session = session;
+			Operation = operation;
 		}
 
-		public Exception kzavg { get; }
-		public ServerSession srvgw { get; }
-		public string rkmfr { get; }
+		public Exception Error { get; }
+		public ServerSession Session { get; }
+		public string Operation { get; }
 	}
 
 	/// <summary>A session that has ended.</summary>
-	public sealed class ovmcz : EventArgs
+	public sealed class SessionClosedEventArgs : EventArgs
 	{
-		internal ovmcz(ServerSession session) { vibpb = session; }
-		public ServerSession vibpb { get; }
+		internal SessionClosedEventArgs(ServerSession session) { Session = session; }
+		public ServerSession Session { get; }
 	}
 
-	/// <summary>A port forwarding request, to be accepted (rfhpd) or rejected (plrcq).</summary>
-	public sealed class scmlj : EventArgs
+	/// <summary>A port forwarding request, to be accepted or rejected.</summary>
+	public sealed class TunnelRequestEventArgs : EventArgs
 	{
-		internal scmlj(ServerSession session, TunnelKind kind, string host, int port)
+		internal TunnelRequestEventArgs(ServerSession session, TunnelKind kind, string host, int port)
 		{
-			vzbye = session;
-			tlihn = kind;
-			jeuaw = host;
-			swwts = port;
+			Session = session;
+			Kind = kind;
+			Host = host;
+			Port = port;
 		}
 
-		public ServerSession vzbye { get; }
-		public TunnelKind tlihn { get; }
-		public string jeuaw { get; }
-		public int swwts { get; }
-		public object ishaa => vzbye.scwif;
+		public ServerSession Session { get; }
+		public TunnelKind Kind { get; }
+		public string Host { get; }
+		public int Port { get; }
+		public object AccessToken => Session.AccessToken;
 		internal bool Accepted { get; private set; }
 
-		public void rfhpd() => Accepted = true;
-		public void plrcq() => Accepted = false;
+		public void Accept() => Accepted = true;
+		public void Reject() => Accepted = false;
 	}
 }
 
@@ -172,11 +172,11 @@ namespace Rebex.Net.Servers
 				algorithms.Remove(algorithm);
 		}
 
-		public event EventHandler<vlzcy> Authentication;
-		public event EventHandler<igmll> Connecting;
-		public event EventHandler<gtnhu> ErrorOccurred;
-		public event EventHandler<ovmcz> SessionClosed;
-		public event EventHandler<scmlj> TunnelRequested;
+		public event EventHandler<AuthenticationRequestEventArgs> Authentication;
+		public event EventHandler<ConnectingEventArgs> Connecting;
+		public event EventHandler<ServerErrorEventArgs> ErrorOccurred;
+		public event EventHandler<SessionClosedEventArgs> SessionClosed;
+		public event EventHandler<TunnelRequestEventArgs> TunnelRequested;
 
 		/// <summary>The open sessions.</summary>
 		public ICollection<ServerSession> Sessions { get; } = new List<ServerSession>();
@@ -251,7 +251,7 @@ namespace Rebex.Net.Servers
 				}
 				catch (SocketException ex)
 				{
-					ErrorOccurred?.Invoke(this, new gtnhu(ex, null, "accept"));
+					ErrorOccurred?.Invoke(this, new ServerErrorEventArgs(ex, null, "accept"));
 					continue;
 				}
 				_ = RunSessionAsync(client);
@@ -261,9 +261,9 @@ namespace Rebex.Net.Servers
 		private async Task RunSessionAsync(TcpClient client)
 		{
 			var remote = (IPEndPoint)client.Client.RemoteEndPoint;
-			var connecting = new igmll(remote.Address.IsIPv4MappedToIPv6 ? remote.Address.MapToIPv4() : remote.Address);
+			var connecting = new ConnectingEventArgs(remote.Address.IsIPv4MappedToIPv6 ? remote.Address.MapToIPv4() : remote.Address);
 			Connecting?.Invoke(this, connecting);
-			if (!connecting.toqsr)
+			if (!connecting.Allow)
 			{
 				client.Dispose();
 				return;
@@ -274,7 +274,7 @@ namespace Rebex.Net.Servers
 				Sessions.Add(session);
 			var ssh = new SshServerSession(_configuration(), new System.Diagnostics.TraceSource(nameof(SshServer)));
 			ssh.Credentials = new SshServerCredentials(_hostKeys.ToArray());
-			ssh.Authenticating += (_, e) => Authenticate(session, connecting.kfvxw, e);
+			ssh.Authenticating += (_, e) => Authenticate(session, connecting.Address, e);
 			ssh.Request += (_, e) => OnSessionRequest(session, e);
 			ssh.ChannelOpening += (_, e) => OnChannelOpening(session, e);
 			// Local forwardings are connected by ConnectAsync: a connection of the port forwarding service's
@@ -306,8 +306,8 @@ namespace Rebex.Net.Servers
 			}
 			// A client that hangs up is no error.
 			if (error != null && !(error is SshConnectionException { DisconnectReason: SshDisconnectReason.ConnectionLost or SshDisconnectReason.ByApplication }))
-				ErrorOccurred?.Invoke(this, new gtnhu(error, session, "session"));
-			SessionClosed?.Invoke(this, new ovmcz(session));
+				ErrorOccurred?.Invoke(this, new ServerErrorEventArgs(error, session, "session"));
+			SessionClosed?.Invoke(this, new SessionClosedEventArgs(session));
 		}
 
 		private void Authenticate(ServerSession session, IPAddress address, SshAuthenticatingEventArgs e)
@@ -328,8 +328,8 @@ namespace Rebex.Net.Servers
 				default:
 					return;
 			}
-			session.iehuc = e.Username;
-			var attempt = new vlzcy(session, e.Username, offered);
+			session.UserName = e.Username;
+			var attempt = new AuthenticationRequestEventArgs(session, e.Username, offered);
 			Authentication?.Invoke(this, attempt);
 			if (attempt.Accepted)
 				e.AuthenticationTask = Task.FromResult(new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, e.Username) }, "ssh")));
@@ -337,9 +337,9 @@ namespace Rebex.Net.Servers
 
 		private bool Tunnel(ServerSession session, TunnelKind kind, string host, int port)
 		{
-			if (session.scwif == null)
+			if (session.AccessToken == null)
 				return false;
-			var request = new scmlj(session, kind, host, port);
+			var request = new TunnelRequestEventArgs(session, kind, host, port);
 			TunnelRequested?.Invoke(this, request);
 			return request.Accepted;
 		}

@@ -3,12 +3,12 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DasMulli.Win32.ServiceUtils;
-using przdo;
 using Rebex.Net.Servers;
 using Rebex.SftpServer.Config.RuntimeConfig;
 using Rebex.SftpServer.Config.ServerConfig;
 using Rebex.SftpServer.Config.YamlConfig;
 using Rebex.SftpServer.KeyManagement;
+using Rebex.SftpServer.Server;
 using Rebex.SftpServer.Users;
 using Serilog;
 
@@ -39,12 +39,12 @@ namespace Rebex.SftpServer.ConsoleApp
 
 			var ssh = _config.Ssh;
 			_server = new SshServer(ssh.EncryptionAlgorithms.Concat(ssh.KexAlgorithms).Concat(ssh.MacAlgorithms).Concat(ssh.HostKeyAlgorithms));
-			var handlers = new atxuo(_config.IPFilter.Check, new uqnec(_server.Sessions), new oppdv(_store, lockout, users.ValidateLocalPassword), new wvgic(_config.SshTunneling));
-			_server.Authentication += handlers.xnljt;
-			_server.Connecting += handlers.jgsku;
-			_server.ErrorOccurred += handlers.cpyel;
-			_server.SessionClosed += handlers.mefnt;
-			_server.TunnelRequested += handlers.flzli;
+			var handlers = new ServerEventHandlers(_config.IPFilter.Check, new SessionRegistry(_server.Sessions), new SessionAuthenticator(_store, lockout, users.ValidateLocalPassword), new TunnelPolicy(_config.SshTunneling));
+			_server.Authentication += handlers.OnAuthentication;
+			_server.Connecting += handlers.OnConnecting;
+			_server.ErrorOccurred += handlers.OnErrorOccurred;
+			_server.SessionClosed += handlers.OnSessionClosed;
+			_server.TunnelRequested += handlers.OnTunnelRequested;
 
 			foreach (var key in new SshKeyManager(Log.Logger, _config.Keys).Keys)
 			{

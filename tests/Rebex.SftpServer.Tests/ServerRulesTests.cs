@@ -1,8 +1,8 @@
 using System.Net;
-using przdo;
 using Rebex.Net;
 using Rebex.SftpServer.Config.RuntimeConfig;
 using Rebex.SftpServer.Config.YamlConfig;
+using Rebex.SftpServer.Server;
 using Rebex.SftpServer.Users;
 
 namespace Rebex.SftpServer.Tests
@@ -12,7 +12,7 @@ namespace Rebex.SftpServer.Tests
 		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 		private readonly LiteDBUserStore _store;
 		private readonly UserManager _users;
-		private readonly atxuo _handlers;
+		private readonly ServerEventHandlers _handlers;
 
 		public ServerRulesTests()
 		{
@@ -20,7 +20,7 @@ namespace Rebex.SftpServer.Tests
 			var config = new ServerConfigurationYaml().ToConfiguration();
 			_users = new UserManager(() => new OnSaveValidator(config.Users), config.Users, _store);
 			var lockout = new AccountLockoutService(_store, new AccountLockoutPolicy(1, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(5)));
-			_handlers = new atxuo(config.IPFilter.Check, new uqnec(new List<ServerSession>()), new oppdv(_store, lockout, _users.ValidateLocalPassword), new wvgic(config.SshTunneling));
+			_handlers = new ServerEventHandlers(config.IPFilter.Check, new SessionRegistry(new List<ServerSession>()), new SessionAuthenticator(_store, lockout, _users.ValidateLocalPassword), new TunnelPolicy(config.SshTunneling));
 		}
 
 		public void Dispose()
@@ -29,10 +29,10 @@ namespace Rebex.SftpServer.Tests
 			File.Delete(_file);
 		}
 
-		private vlzcy Attempt(ServerSession session, string user, string password = null, SshPublicKey key = null)
+		private AuthenticationRequestEventArgs Attempt(ServerSession session, string user, string password = null, SshPublicKey key = null)
 		{
-			var attempt = new vlzcy(session, user, new ServerSshAuthenticationEventArgs { Password = password, Key = key, RemoteEndpoint = IPAddress.Loopback });
-			_handlers.xnljt(null, attempt);
+			var attempt = new AuthenticationRequestEventArgs(session, user, new ServerSshAuthenticationEventArgs { Password = password, Key = key, RemoteEndpoint = IPAddress.Loopback });
+			_handlers.OnAuthentication(null, attempt);
 			return attempt;
 		}
 
@@ -49,11 +49,11 @@ namespace Rebex.SftpServer.Tests
 
 			var first = Attempt(session, "ivan", password: "pw");
 			Assert.False(first.Accepted);
-			Assert.Equal(CredentialType.Password, ((tzetn)session.xzkkx).cvljf);
+			Assert.Equal(CredentialType.Password, ((SessionCredentials)session.AuthenticationState).AcceptedCredentials);
 
 			var second = Attempt(session, "ivan", key: new SshPublicKey(key.GetPublicKey()));
 			Assert.True(second.Accepted);
-			Assert.Equal("ivan", ((nhvoc)session.scwif).vjvgn.Username);
+			Assert.Equal("ivan", ((AccessToken)session.AccessToken).User.Username);
 		}
 
 		[Fact]
@@ -63,28 +63,28 @@ namespace Rebex.SftpServer.Tests
 			_users.SetUserPassword(user, "pw");
 			_users.Add(user);
 
-			Assert.Null(Attempt(new ServerSession(1, null), "judy", password: "bad").qysjv);
+			Assert.Null(Attempt(new ServerSession(1, null), "judy", password: "bad").Message);
 			var locked = Attempt(new ServerSession(2, null), "judy", password: "pw");
 			Assert.False(locked.Accepted);
-			Assert.NotNull(locked.qysjv);
+			Assert.NotNull(locked.Message);
 			var unknown = Attempt(new ServerSession(3, null), "nobody", password: "pw");
 			Assert.False(unknown.Accepted);
-			Assert.Null(unknown.qysjv);
+			Assert.Null(unknown.Message);
 		}
 
 		[Fact]
 		public void TunnelPolicy_AllowsOnlyTheConfiguredEndPoints_WhileEnabled()
 		{
 			var section = new SshTunnellingSection { Enabled = true, Endpoints = new[] { new IPEndPoint(IPAddress.Loopback, 8000), new IPEndPoint(IPAddress.Any, 9000) } };
-			var policy = new wvgic(section);
+			var policy = new TunnelPolicy(section);
 
-			Assert.True(policy.gjgve(TunnelKind.LocalForward, "127.0.0.1", 8000, null));
-			Assert.True(policy.gjgve(TunnelKind.LocalForward, "localhost", 8000, null));
-			Assert.True(policy.gjgve(TunnelKind.RemoteForward, "10.1.2.3", 9000, null));
-			Assert.False(policy.gjgve(TunnelKind.LocalForward, "10.1.2.3", 8000, null));
-			Assert.False(policy.gjgve(TunnelKind.LocalForward, "127.0.0.1", 8001, null));
+			Assert.True(policy.IsAllowed(TunnelKind.LocalForward, "127.0.0.1", 8000, null));
+			Assert.True(policy.IsAllowed(TunnelKind.LocalForward, "localhost", 8000, null));
+			Assert.True(policy.IsAllowed(TunnelKind.RemoteForward, "10.1.2.3", 9000, null));
+			Assert.False(policy.IsAllowed(TunnelKind.LocalForward, "10.1.2.3", 8000, null));
+			Assert.False(policy.IsAllowed(TunnelKind.LocalForward, "127.0.0.1", 8001, null));
 			section.Enabled = false;
-			Assert.False(policy.gjgve(TunnelKind.LocalForward, "127.0.0.1", 8000, null));
+			Assert.False(policy.IsAllowed(TunnelKind.LocalForward, "127.0.0.1", 8000, null));
 		}
 	}
 }
