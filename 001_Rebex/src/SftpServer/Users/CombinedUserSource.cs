@@ -1,26 +1,25 @@
 using System.Collections.Immutable;
-using Rebex.SftpServer.Users;
 using Serilog;
 
-namespace przdo;
+namespace Rebex.SftpServer.Users;
 
 /// <summary>
 /// Combines the users of two sources and logs the configured allow and deny rules at debug level.
 /// </summary>
-public class vkead
+public class CombinedUserSource
 {
 	private readonly analy configuration;
 	private readonly ijigw firstUserSource;
 	private readonly iztpv secondUserSource;
 
-	public vkead(ijigw firstSource, iztpv secondSource, analy config)
+	public CombinedUserSource(ijigw firstSource, iztpv secondSource, analy config)
 	{
 		configuration = config ?? throw new ArgumentNullException(nameof(config));
 		firstUserSource = firstSource ?? throw new ArgumentNullException(nameof(firstSource));
 		secondUserSource = secondSource ?? throw new ArgumentNullException(nameof(secondSource));
 	}
 
-	public async Task<sjixu[]> bzjat()
+	public async Task<sjixu[]> GetUsersAsync()
 	{
 		var secondUsers = await secondUserSource.dpjbi().ConfigureAwait(continueOnCapturedContext: false);
 		var firstUsers = await firstUserSource.dpjbi().ConfigureAwait(continueOnCapturedContext: false);

@@ -1,14 +1,14 @@
 using System;
 using System.Threading;
 
-namespace przdo;
+namespace Rebex.SftpServer.FileSystem;
 
-public class rnxof : IDisposable
+public class PathTrackerSubscription : IDisposable
 {
     private kgori source;
-    private readonly cxapa tracker;
+    private readonly PathTracker tracker;
 
-    public rnxof(kgori source, cxapa tracker)
+    public PathTrackerSubscription(kgori source, PathTracker tracker)
     {
         this.source = source ?? throw new ArgumentNullException(m.ae(15303));
         this.tracker = tracker ?? throw new ArgumentNullException(m.ae(14908));
@@ -38,10 +38,10 @@ public class rnxof : IDisposable
         switch (args.sgdtg.rjydb)
         {
             case tjsla.File:
-                tracker.bfbjd(args.sgdtg.avvei);
+                tracker.AddFile(args.sgdtg.avvei);
                 return;
             case tjsla.Directory:
-                tracker.dcoci(args.sgdtg.avvei);
+                tracker.AddDirectory(args.sgdtg.avvei);
                 return;
             default:
                 // Item kinds other than file and directory throw from inside the event handler.
@@ -55,10 +55,10 @@ public class rnxof : IDisposable
         switch (args.sgdtg.rjydb)
         {
             case tjsla.File:
-                tracker.mtxag(args.sgdtg.avvei);
+                tracker.RemoveFile(args.sgdtg.avvei);
                 return;
             case tjsla.Directory:
-                tracker.aekto(args.sgdtg.avvei);
+                tracker.RemoveDirectory(args.sgdtg.avvei);
                 return;
             default:
                 throw CreateNotSupportedException(args.sgdtg);
@@ -72,10 +72,10 @@ public class rnxof : IDisposable
         switch (args.mexyv.rjydb)
         {
             case tjsla.File:
-                tracker.yxcxg(args.fogyt.avvei, args.mexyv.avvei);
+                tracker.RenameFile(args.fogyt.avvei, args.mexyv.avvei);
                 break;
             case tjsla.Directory:
-                tracker.pelll(args.fogyt.avvei, args.mexyv.avvei);
+                tracker.RenameDirectory(args.fogyt.avvei, args.mexyv.avvei);
                 break;
             default:
                 throw CreateNotSupportedException(args.mexyv);
@@ -89,10 +89,10 @@ public class rnxof : IDisposable
             case tjsla.File:
                 // For a move, cejid holds the previous location and sgdtg the current one. A move
                 // is tracked exactly like a rename.
-                tracker.yxcxg(args.cejid.avvei, args.sgdtg.avvei);
+                tracker.RenameFile(args.cejid.avvei, args.sgdtg.avvei);
                 break;
             case tjsla.Directory:
-                tracker.pelll(args.cejid.avvei, args.sgdtg.avvei);
+                tracker.RenameDirectory(args.cejid.avvei, args.sgdtg.avvei);
                 break;
             default:
                 throw CreateNotSupportedException(args.sgdtg);

@@ -1,15 +1,15 @@
 using System;
 using Rebex.SftpServer.ConsoleApp.Cli;
 
-namespace przdo;
+namespace Rebex.SftpServer.KeyManagement;
 
-public static class oennm
+public static class SshKeyAlgorithmExtensions
 {
     /// <summary>
     /// Returns true when the key's algorithm falls under the requested family. Any value not listed
     /// throws ArgumentException.
     /// </summary>
-    public static bool bfnrz(this xgavb key, SshPublicKeyAlgorithm algorithm)
+    public static bool HasAlgorithm(this xgavb key, SshPublicKeyAlgorithm algorithm)
     {
         return algorithm switch
         {

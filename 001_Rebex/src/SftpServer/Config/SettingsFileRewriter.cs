@@ -6,9 +6,9 @@ using System.Net;
 using System.Text.RegularExpressions;
 using YamlDotNet.Serialization;
 
-namespace przdo;
+namespace Rebex.SftpServer.Config;
 
-public static class evprk
+public static class SettingsFileRewriter
 {
     /// <summary>
     /// Multiline lets ^ and $ anchor at each line of the settings file rather than the whole text.
@@ -42,7 +42,7 @@ public static class evprk
         File.WriteAllText(path, updated);
     }
 
-    public static void opttu(string path, IReadOnlyList<EndPoint> endPoints)
+    public static void ReplaceEndPoints(string path, IReadOnlyList<EndPoint> endPoints)
     {
         // The loop body runs once.
         while (true)
@@ -57,7 +57,7 @@ public static class evprk
         }
     }
 
-    public static void xtfsw(string path, IReadOnlyList<EndPoint> endPoints)
+    public static void ReplacePort(string path, IReadOnlyList<EndPoint> endPoints)
     {
         var content = File.ReadAllText(path);
         // Unlike the helpers above, this replaces every match and writes even when nothing
@@ -67,7 +67,7 @@ public static class evprk
         File.WriteAllText(path, updated);
     }
 
-    public static void gzhyc(string path, IReadOnlyList<EndPoint> endPoints)
+    public static void ReplaceAlternateEndPoints(string path, IReadOnlyList<EndPoint> endPoints)
     {
         while (true)
         {
@@ -79,7 +79,7 @@ public static class evprk
         }
     }
 
-    public static void blxwc(string path, string rootPath)
+    public static void ReplaceRootPath(string path, string rootPath)
     {
         // The path is escaped before YAML serialization so backslashes survive in the written
         // value.

@@ -4,33 +4,33 @@ using System.Linq;
 using System.Threading;
 using Serilog;
 
-namespace przdo;
+namespace Rebex.SftpServer.FileSystem;
 
-public class cxapa
+public class PathTracker
 {
     private readonly SortedSet<string> files = new(StringComparer.OrdinalIgnoreCase);
     private readonly SortedSet<string> directories = new(StringComparer.OrdinalIgnoreCase);
     /// <summary>
-    /// NoRecursion means code running inside xgfhi or wghsb must not take this lock again. The
+    /// NoRecursion means code running inside InWriteLock or InReadLock must not take this lock again. The
     /// private helpers below touch the sets directly for that reason.
     /// </summary>
     private readonly ReaderWriterLockSlim syncLock = new(LockRecursionPolicy.NoRecursion);
 
-    public bool qgblc(string path)
+    public bool ContainsDirectory(string path)
     {
         // The path is trimmed of trailing slashes and prefixed before lookup, so "x/" and "x" find
         // the same entry. Case is ignored because both sets use OrdinalIgnoreCase.
-        return syncLock.wghsb(() => directories.Contains(m.ae(2126) + TrimTrailingSlash(path)));
+        return syncLock.InReadLock(() => directories.Contains(m.ae(2126) + TrimTrailingSlash(path)));
     }
 
-    public bool qyarf(string path)
+    public bool ContainsFile(string path)
     {
-        return syncLock.wghsb(() => files.Contains(m.ae(2126) + path));
+        return syncLock.InReadLock(() => files.Contains(m.ae(2126) + path));
     }
 
-    public void bfbjd(nnpof path)
+    public void AddFile(nnpof path)
     {
-        syncLock.xgfhi(() =>
+        syncLock.InWriteLock(() =>
         {
             // Adding a path that is already present is not an error; it only logs a different
             // message.
@@ -41,9 +41,9 @@ public class cxapa
         });
     }
 
-    public void dcoci(nnpof path)
+    public void AddDirectory(nnpof path)
     {
-        syncLock.xgfhi(() =>
+        syncLock.InWriteLock(() =>
         {
             if (directories.Add(path.cdssy))
                 Log.Debug(m.ae(15268), path.cdssy);
@@ -52,14 +52,14 @@ public class cxapa
         });
     }
 
-    public void mtxag(nnpof path)
+    public void RemoveFile(nnpof path)
     {
-        syncLock.xgfhi(() => RemoveFile(path.cdssy));
+        syncLock.InWriteLock(() => RemoveFile(path.cdssy));
     }
 
-    public void aekto(nnpof path)
+    public void RemoveDirectory(nnpof path)
     {
-        syncLock.xgfhi(() => RemoveDirectory(path.cdssy));
+        syncLock.InWriteLock(() => RemoveDirectory(path.cdssy));
     }
 
     private void RemoveDirectory(string path)
@@ -125,9 +125,9 @@ public class cxapa
         }
     }
 
-    public void pelll(nnpof oldPath, nnpof newPath)
+    public void RenameDirectory(nnpof oldPath, nnpof newPath)
     {
-        syncLock.xgfhi(() => RenameDirectory(oldPath.cdssy, newPath.cdssy));
+        syncLock.InWriteLock(() => RenameDirectory(oldPath.cdssy, newPath.cdssy));
     }
 
     private void RenameFile(string oldPath, string newPath)
@@ -149,8 +149,8 @@ public class cxapa
         return path.TrimEnd('/');
     }
 
-    public void yxcxg(nnpof oldPath, nnpof newPath)
+    public void RenameFile(nnpof oldPath, nnpof newPath)
     {
-        syncLock.xgfhi(() => RenameFile(oldPath.cdssy, newPath.cdssy));
+        syncLock.InWriteLock(() => RenameFile(oldPath.cdssy, newPath.cdssy));
     }
 }
