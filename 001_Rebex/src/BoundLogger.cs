@@ -5,11 +5,11 @@ using Serilog;
 using Serilog.Events;
 using Serilog.Parsing;
 
-internal partial class BoundLogger : ILogger
+internal class BoundLogger : ILogger
 {
-    private readonly ILogger nbx;
-    private readonly MessageTemplate nby;
-    private readonly IEnumerable<LogEventProperty> nbz;
+    private readonly ILogger _baseLogger;
+    private readonly MessageTemplate _template;
+    private readonly IEnumerable<LogEventProperty> _boundProperties;
 
     public BoundLogger(ILogger baseLogger, string template, params object[] propertyValues)
     {
@@ -21,10 +21,10 @@ internal partial class BoundLogger : ILogger
         {
             throw new ArgumentNullException("baseLogger");
         }
-        nbx = baseLogger;
+        _baseLogger = baseLogger;
         // Binding happens once, here, so every later write reuses the same prefix template and
         // values.
-        if (!((ILogger)this).BindMessageTemplate(template, propertyValues, out nby, out nbz))
+        if (!((ILogger)this).BindMessageTemplate(template, propertyValues, out _template, out _boundProperties))
         {
             throw new ArgumentException("Unable to bind message template");
         }
@@ -32,11 +32,11 @@ internal partial class BoundLogger : ILogger
 
     public void Write(LogEvent logEvent)
     {
-        MessageTemplate template = CombineTemplates(nby, logEvent.MessageTemplate);
+        MessageTemplate template = CombineTemplates(_template, logEvent.MessageTemplate);
         // The bound prefix values come first and the event's own properties follow.
-        IEnumerable<LogEventProperty> properties = nbz.Concat(logEvent.Properties.Select(PropertyMapper.Instance.ToLogEventProperty));
+        IEnumerable<LogEventProperty> properties = _boundProperties.Concat(logEvent.Properties.Select(PropertyMapper.Instance.ToLogEventProperty));
         LogEvent combined = new LogEvent(logEvent.Timestamp, logEvent.Level, logEvent.Exception, template, properties);
-        nbx.Write(combined);
+        _baseLogger.Write(combined);
     }
 
     private static MessageTemplate CombineTemplates(MessageTemplate prefix, MessageTemplate template)

@@ -71,7 +71,6 @@ internal class BoundTemplateLogger : ILogger
             // the sequence is enumerated.
             throw new NotSupportedException($"Token type {token.GetType().FullName} is not supported");
         }));
-        var message = new MessageTemplate(template1.Text + template2.Text, tokens);
-        return message;
+        return new MessageTemplate(template1.Text + template2.Text, tokens);
     }
 }

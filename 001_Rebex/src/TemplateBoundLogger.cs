@@ -11,8 +11,8 @@ using Serilog.Parsing;
 internal class TemplateBoundLogger : Serilog.ILogger
 {
   private readonly Serilog.ILogger _baseLogger;
-  private readonly Serilog.Events.MessageTemplate _template;
-  private readonly IEnumerable<Serilog.Events.LogEventProperty> _boundProperties;
+  private readonly MessageTemplate _template;
+  private readonly IEnumerable<LogEventProperty> _boundProperties;
 
   public TemplateBoundLogger(Serilog.ILogger baseLogger, string template, params object[] propertyValues)
   {
@@ -26,70 +26,60 @@ internal class TemplateBoundLogger : Serilog.ILogger
     // before this call.
     if (!((Serilog.ILogger)this).BindMessageTemplate(template, propertyValues, out _template, out _boundProperties))
     {
-      throw new System.ArgumentException("Unable to bind message template");
+      throw new ArgumentException("Unable to bind message template");
     }
   }
 
-  public void Write(Serilog.Events.LogEvent logEvent)
+  public void Write(LogEvent logEvent)
   {
-    Serilog.Events.MessageTemplate template = CombineTemplates(_template, logEvent.MessageTemplate);
+    MessageTemplate template = CombineTemplates(_template, logEvent.MessageTemplate);
     // Bound properties come first; if an event property has the same name, both are passed on and
     // the resulting LogEvent decides which wins.
-    var properties = _boundProperties.Concat(logEvent.Properties.Select(TemplateBoundLogger.PropertyFactory.Instance.CreateProperty));
+    var properties = _boundProperties.Concat(logEvent.Properties.Select(PropertyFactory.Instance.CreateProperty));
     var combined = new LogEvent(logEvent.Timestamp, logEvent.Level, logEvent.Exception, template, properties);
     _baseLogger.Write(combined);
   }
 
-  private static Serilog.Events.MessageTemplate CombineTemplates(Serilog.Events.MessageTemplate first, Serilog.Events.MessageTemplate second)
+  private static MessageTemplate CombineTemplates(MessageTemplate first, MessageTemplate second)
   {
-    TemplateBoundLogger.TokenRebaser rebaser = new TemplateBoundLogger.TokenRebaser();
+    TokenRebaser rebaser = new TokenRebaser();
     // Each second-template token index is shifted by the prefix length, e.g. prefix "[{Session}] "
     // (12 chars) moves a token at 0 to 12, matching the concatenated text.
     rebaser.Offset = first.Text.Length;
-    IEnumerable<Serilog.Parsing.MessageTemplateToken> tokens = first.Tokens.Concat(second.Tokens.Select(new Func<Serilog.Parsing.MessageTemplateToken, Serilog.Parsing.MessageTemplateToken>(rebaser.RebaseToken)));
-    return new Serilog.Events.MessageTemplate(first.Text + second.Text, tokens);
+    IEnumerable<MessageTemplateToken> tokens = first.Tokens.Concat(second.Tokens.Select(rebaser.RebaseToken));
+    return new MessageTemplate(first.Text + second.Text, tokens);
   }
 
   [Serializable]
   private sealed class PropertyFactory
   {
-    internal static readonly TemplateBoundLogger.PropertyFactory Instance;
+    internal static readonly PropertyFactory Instance;
 
-    static PropertyFactory() => Instance = new TemplateBoundLogger.PropertyFactory();
+    static PropertyFactory() => Instance = new PropertyFactory();
 
-    public PropertyFactory()
-      : base()
-    {
-    }
-
-    internal Serilog.Events.LogEventProperty CreateProperty(KeyValuePair<string, LogEventPropertyValue> property) => new LogEventProperty(property.Key, property.Value);
+    internal LogEventProperty CreateProperty(KeyValuePair<string, LogEventPropertyValue> property) => new LogEventProperty(property.Key, property.Value);
   }
 
   private sealed class TokenRebaser
   {
     internal int Offset;
 
-    public TokenRebaser()
-      : base()
+    internal MessageTemplateToken RebaseToken(MessageTemplateToken token)
     {
-    }
-
-    internal Serilog.Parsing.MessageTemplateToken RebaseToken(Serilog.Parsing.MessageTemplateToken token)
-    {
-      Serilog.Parsing.TextToken textToken = token as Serilog.Parsing.TextToken;
+      TextToken textToken = token as TextToken;
       if (textToken != null)
       {
-        return new Serilog.Parsing.TextToken(textToken.Text, Offset + ((Serilog.Parsing.MessageTemplateToken)textToken).StartIndex);
+        return new TextToken(textToken.Text, Offset + textToken.StartIndex);
       }
-      Serilog.Parsing.PropertyToken propertyToken = token as Serilog.Parsing.PropertyToken;
+      PropertyToken propertyToken = token as PropertyToken;
       if (propertyToken != null)
       {
         // ToString() rebuilds the raw "{...}" text from the parsed parts, so the token keeps its
         // format, alignment and destructuring markers.
-        return new PropertyToken(propertyToken.PropertyName, propertyToken.ToString(), propertyToken.Format, propertyToken.Alignment, propertyToken.Destructuring, ((Serilog.Parsing.MessageTemplateToken)propertyToken).StartIndex + Offset);
+        return new PropertyToken(propertyToken.PropertyName, propertyToken.ToString(), propertyToken.Format, propertyToken.Alignment, propertyToken.Destructuring, propertyToken.StartIndex + Offset);
       }
       // Only text and property tokens are rebased; any other token type makes the write throw.
-      throw new NotSupportedException("Token type " + ((object)token).GetType().FullName + " is not supported");
+      throw new NotSupportedException("Token type " + token.GetType().FullName + " is not supported");
     }
   }
 }

@@ -32,7 +32,7 @@ public sealed class ServerEventHandlers
 		// reads null.
 		SessionCredentials credentials = (SessionCredentials)e.Session.AuthenticationState ?? new SessionCredentials(default, null);
 		AuthenticationContext context = AuthenticationContext.FromEventArgs(e);
-		ILogger logger = new BoundTemplateLogger(Log.Logger, global::m.ae(13319), e.Session.Id);
+		ILogger logger = new BoundTemplateLogger(Log.Logger, m.ae(13319), e.Session.Id);
 		AuthenticationRequest request = new AuthenticationRequest(e.UserName, e.Offered, credentials.AcceptedCredentials);
 		SessionAuthenticationResult result = authenticator.Authenticate(logger, request, context);
 		// Keeps any object the session already holds and takes the one from the result only when
@@ -59,11 +59,11 @@ public sealed class ServerEventHandlers
 			e.Reject();
 			return;
 		case AuthenticationOutcome.Locked:
-			e.Message = global::m.ae(13382);
+			e.Message = m.ae(13382);
 			e.Reject();
 			return;
 		case AuthenticationOutcome.NotSupported:
-			e.Message = global::m.ae(13490);
+			e.Message = m.ae(13490);
 			// Unlike the other outcomes, this one breaks and is rejected after the switch, with
 			// its message already set.
 			break;
@@ -75,12 +75,12 @@ public sealed class ServerEventHandlers
 
 	public void OnConnecting(object _, ConnectingEventArgs e)
 	{
-		Log.Debug(global::m.ae(13457), e.Address);
+		Log.Debug(m.ae(13457), e.Address);
 		// The client is refused only when the filter returns false; otherwise the event is left
 		// unchanged.
 		if (!addressFilter(e.Address))
 		{
-			Log.Information(global::m.ae(13548), e.Address);
+			Log.Information(m.ae(13548), e.Address);
 			e.Allow = false;
 		}
 	}
@@ -93,18 +93,18 @@ public sealed class ServerEventHandlers
 			// its exception and a warning with only the message.
 			if (!ServerErrors.IsWarning(e.Error))
 			{
-				Log.Error(e.Error, global::m.ae(14185), e.Session?.UserName, e.Operation, e.Session?.RemoteEndPoint);
+				Log.Error(e.Error, m.ae(14185), e.Session?.UserName, e.Operation, e.Session?.RemoteEndPoint);
 			}
 			else
 			{
-				Log.Warning(global::m.ae(14134), e.Error?.Message, e.Session?.UserName, e.Operation, e.Session?.RemoteEndPoint);
+				Log.Warning(m.ae(14134), e.Error?.Message, e.Session?.UserName, e.Operation, e.Session?.RemoteEndPoint);
 			}
 		}
 	}
 
 	public void OnSessionClosed(object _, SessionClosedEventArgs e)
 	{
-		Log.Debug(global::m.ae(14244), e.Session.UserName, e.Session.Id);
+		Log.Debug(m.ae(14244), e.Session.UserName, e.Session.Id);
 		(e.Session.AuthenticationState as SessionCredentials)?.ImpersonationData?.Dispose();
 		if (e.Session.AccessToken is IDisposable disposable)
 		{
@@ -115,7 +115,7 @@ public sealed class ServerEventHandlers
 
 	public void OnTunnelRequested(object _, TunnelRequestEventArgs e)
 	{
-		Log.Information(global::m.ae(14319), e.Session.Id, e.Host, e.Port, e.Kind);
+		Log.Information(m.ae(14319), e.Session.Id, e.Host, e.Port, e.Kind);
 		// Casting this value to the token type throws when the session holds something else, so
 		// the request is neither accepted nor rejected.
 		if (tunnelPolicy.IsAllowed(e.Kind, e.Host, e.Port, ((AccessToken)e.AccessToken).User))
