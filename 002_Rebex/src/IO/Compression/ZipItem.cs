@@ -11,19 +11,19 @@ namespace Rebex.IO.Compression
 
         #region Fields
 
-        private rwx _fileHeader;
+        private ZipFileHeader _fileHeader;
 
         #endregion
 
         #region Internal members
 
-        internal rwx FileHeader => _fileHeader;
+        internal ZipFileHeader FileHeader => _fileHeader;
 
         /// <summary>
         /// The header is the item's only state; every property reads through it, so a replaced
         /// header changes the item in place.
         /// </summary>
-        internal ZipItem(rwx header)
+        internal ZipItem(ZipFileHeader header)
         {
             _fileHeader = header;
         }
@@ -38,12 +38,12 @@ namespace Rebex.IO.Compression
         /// </summary>
         internal void EnsureCanExtract(string tryBackupPath)
         {
-            if (FileHeader.ulw(false))
+            if (FileHeader.IsExtractable(false))
                 return;
 
             // A PKWARE-encryption header gets its own message; any other unsupported method or
             // encryption falls back to the general one.
-            var special = FileHeader.iqs ? "This file uses PKWARE's proprietary encryption algorithm." : "Compression method or encryption method is not supported.";
+            var special = FileHeader.IsPkWareEncrypted ? "This file uses PKWARE's proprietary encryption algorithm." : "Compression method or encryption method is not supported.";
             throw new ZipException("File cannot be extracted: " + special,
                 ArchiveProblemType.UnsupportedFeature, Path, tryBackupPath);
         }
@@ -52,15 +52,15 @@ namespace Rebex.IO.Compression
         /// Swaps a virtual header for a real one describing the same entry, keeping this item
         /// object valid for callers who already hold it.
         /// </summary>
-        internal void ReplaceHeader(rwx newFileHeader)
+        internal void ReplaceHeader(ZipFileHeader newFileHeader)
         {
             // Only a virtual item may be replaced; an existing one is refused.
-            if (_fileHeader.ira) throw new ZipException("Cannot perform operation. Item already exist.", ArchiveProblemType.InternalError);
+            if (_fileHeader.IsStored) throw new ZipException("Cannot perform operation. Item already exist.", ArchiveProblemType.InternalError);
             // The replacement must itself be a real header, or the item would stay virtual.
-            if (!newFileHeader.ira) throw new ZipException("Cannot perform operation. Item is virtual.", ArchiveProblemType.InternalError);
+            if (!newFileHeader.IsStored) throw new ZipException("Cannot perform operation. Item is virtual.", ArchiveProblemType.InternalError);
             // Both headers must point to the same underlying object, so a swap never moves the
             // item to a different entry.
-            if (!ReferenceEquals(_fileHeader.hex, newFileHeader.hex))
+            if (!ReferenceEquals(_fileHeader.Node, newFileHeader.Node))
                 throw new ZipException("Cannot perform operation. Items are not equivalent.", ArchiveProblemType.InternalError);
             _fileHeader = newFileHeader;
         }
@@ -70,10 +70,10 @@ namespace Rebex.IO.Compression
         /// </summary>
         private void NotifyChanged()
         {
-            if (_fileHeader.ira) return;
-            _fileHeader.ulx();
+            if (_fileHeader.IsStored) return;
+            _fileHeader.MakePathValid();
             // The archive is told about the change only when its own flag asks for it.
-            if (_fileHeader.iqg.bwl.xml) _fileHeader.iqg.bwn.kio(rwm.nhz);
+            if (_fileHeader.Archive.Engine.IsWritable) _fileHeader.Archive.InternalFileStream.WriteState(ZipFlags.StateBits);
         }
 
         /// <summary>
@@ -84,10 +84,10 @@ namespace Rebex.IO.Compression
         {
             // Disposal is checked first, so a disposed archive reports that rather than a mode or
             // state error.
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
-            if (_fileHeader.iqg.bwl.xmw) throw new System.InvalidOperationException(prw.bel("Cannot set the {0} property because the ZIP archive is not open for writing.", propertyName));
-            if (_fileHeader.ire) throw new System.InvalidOperationException(prw.bel("Cannot set the {0} property because the item is deleted.", propertyName));
-            if (_fileHeader.irb) throw new System.InvalidOperationException(prw.bel("Cannot set the {0} property of the root directory.", propertyName));
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (_fileHeader.Archive.Engine.IsReadOnly) throw new System.InvalidOperationException(WString.Format("Cannot set the {0} property because the ZIP archive is not open for writing.", propertyName));
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException(WString.Format("Cannot set the {0} property because the item is deleted.", propertyName));
+            if (_fileHeader.IsRootDirectory) throw new System.InvalidOperationException(WString.Format("Cannot set the {0} property of the root directory.", propertyName));
         }
 
         #endregion
@@ -100,7 +100,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// A <b>Boolean</b> value specifying whether the item is a root directory.
         /// </value>
-        public override bool IsRootDirectory => _fileHeader.irb;
+        public override bool IsRootDirectory => _fileHeader.IsRootDirectory;
 
         /// <summary>
         /// Gets a value indicating whether the item is deleted.
@@ -108,7 +108,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// A <b>Boolean</b> value specifying whether the item is deleted.
         /// </value>
-        public override bool IsDeleted => _fileHeader.ire;
+        public override bool IsDeleted => _fileHeader.IsDeleted;
 
         /// <summary>
         /// Gets a value indicating whether the item's content is encrypted.
@@ -116,12 +116,12 @@ namespace Rebex.IO.Compression
         /// <value>
         /// A <b>Boolean</b> value specifying whether the item's content is encrypted.
         /// </value>
-        public override bool IsEncrypted => _fileHeader.iqp;
+        public override bool IsEncrypted => _fileHeader.IsEncrypted;
 
         /// <summary>
         /// Gets value specifying what algorithm was used to encrypt the item.
         /// </summary>
-        public override EncryptionAlgorithm EncryptionAlgorithm => _fileHeader.iqq;
+        public override EncryptionAlgorithm EncryptionAlgorithm => _fileHeader.EncryptionAlgorithm;
 
         /// <summary>
         /// Gets an item type.
@@ -129,7 +129,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// An <see cref="ArchiveItemType"/> enumeration specifying what type of the item is this.
         /// </value>
-        public override ArchiveItemType ItemType => _fileHeader.irg;
+        public override ArchiveItemType ItemType => _fileHeader.ItemType;
 
         /// <summary>
         /// Gets a value indicating whether the item is a regular file and not a directory.
@@ -137,7 +137,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// True if the item is a file (not a directory).
         /// </value>
-        public override bool IsFile => _fileHeader.irg == ArchiveItemType.File;
+        public override bool IsFile => _fileHeader.ItemType == ArchiveItemType.File;
 
         /// <summary>
         /// Gets a value indicating whether the item is a directory.
@@ -145,7 +145,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// True if the item is a directory.
         /// </value>
-        public override bool IsDirectory => _fileHeader.irg == ArchiveItemType.Directory;
+        public override bool IsDirectory => _fileHeader.ItemType == ArchiveItemType.Directory;
 
         /// <summary>
 		/// Gets a value indicating whether the item is a link (symbolic link or hard link).
@@ -153,7 +153,7 @@ namespace Rebex.IO.Compression
 		/// <value>
 		/// True if the item is a link.
 		/// </value>
-		public override bool IsLink => _fileHeader.irg == ArchiveItemType.Link;
+		public override bool IsLink => _fileHeader.ItemType == ArchiveItemType.Link;
 
         /// <summary>
         /// Gets the path this link is targeting.
@@ -161,22 +161,22 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The path this link is targeting.
         /// </value>
-        public virtual string LinkTarget => _fileHeader.irf;
+        public virtual string LinkTarget => _fileHeader.LinkTarget;
 
         /// <summary>
         /// Gets UNIX permissions of this file or directory.
         /// </summary>
-        public virtual int? UnixPermissions => _fileHeader.iri;
+        public virtual int? UnixPermissions => _fileHeader.UnixMode;
 
         /// <summary>
         /// Gets UNIX UID (IDs of owner) of this item.
         /// </summary>
-        public virtual long? UnixOwnerId => _fileHeader.isb;
+        public virtual long? UnixOwnerId => _fileHeader.UnixOwnerId;
 
         /// <summary>
         /// Gets UNIX GID (IDs of group) of this item.
         /// </summary>
-        public virtual long? UnixGroupId => _fileHeader.isc;
+        public virtual long? UnixGroupId => _fileHeader.UnixGroupId;
 
         /// <summary>
         /// Gets a value indicating whether the item is a directory containing no items.
@@ -185,8 +185,8 @@ namespace Rebex.IO.Compression
         /// True if the item is a directory containing no items.
         /// </value>
         public override bool IsEmptyDirectory =>
-            _fileHeader.hex is rxa.wkb a
-            && a.mco == 0;
+            _fileHeader.Node is VirtualTree.VirtualDirectory a
+            && a.FilesCount == 0;
 
         /// <summary>
         /// Gets the name of the item without the path.
@@ -194,7 +194,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The file name of the item.
         /// </value>
-        public override string Name => _fileHeader.irs;
+        public override string Name => _fileHeader.Name;
 
         /// <summary>
         /// Gets the full relative path of the item.
@@ -202,12 +202,12 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The full relative path of the item.
         /// </value>
-        public override string Path => _fileHeader.irq;
+        public override string Path => _fileHeader.Path;
 
         /// <summary>
         /// Kept apart from Path; this is the form the archive uses internally.
         /// </summary>
-        internal override string InternalPath => _fileHeader.irr;
+        internal override string InternalPath => _fileHeader.InternalPath;
 
         /// <summary>
         /// Gets the size of the original, uncompressed file in bytes.
@@ -215,7 +215,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The size of the original uncompressed file in bytes.
         /// </value>
-        public override long Length => _fileHeader.iqj;
+        public override long Length => _fileHeader.Size;
 
         /// <summary>
         /// Gets the size of the compressed file in bytes.
@@ -223,7 +223,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The size of the compressed file in bytes. 
         /// </value>
-        public override long CompressedLength => _fileHeader.iqi;
+        public override long CompressedLength => _fileHeader.CompressedSize;
 
         /// <summary>
         /// Gets a value of the <see cref="CompressionMethod"/> enumerated type that corresponds to the compression method used to store the item in the archive.
@@ -231,7 +231,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// <see cref="CompressionMethod"/> object specifying the compression method used to store the item in the archive.
         /// </value>
-        public override CompressionMethod CompressionMethod => _fileHeader.iqu;
+        public override CompressionMethod CompressionMethod => _fileHeader.CompressionMethod;
 
         /// <summary>
         /// Gets the CRC-32 hash of the original uncompressed data in the item.
@@ -239,7 +239,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// The CRC-32 hash of the original uncompressed data in the item. 
         /// </value>
-        public override long Crc32 => _fileHeader.iqx;
+        public override long Crc32 => _fileHeader.Crc32;
 
         /// <summary>
         /// Gets a value indicating whether the item can be extracted.
@@ -247,7 +247,7 @@ namespace Rebex.IO.Compression
         /// <value>
         /// <b>Boolean</b> value indicating whether the item can be extracted.
         /// </value>
-        public override bool CanExtract => _fileHeader.ulw(false);
+        public override bool CanExtract => _fileHeader.IsExtractable(false);
 
         /// <summary>
         /// Gets or sets a value indicating when the item was last written to.
@@ -265,26 +265,24 @@ namespace Rebex.IO.Compression
         {
             // DateTime.MinValue is the stored marker for an unknown time, so it reads back as
             // null.
-            get => _fileHeader.irk == System.DateTime.MinValue ? (System.Nullable<System.DateTime>)null : (System.Nullable<System.DateTime>)_fileHeader.irk;
+            get => _fileHeader.LastWriteTime == System.DateTime.MinValue ? (System.Nullable<System.DateTime>)null : _fileHeader.LastWriteTime;
             set
             {
                 // Marks an operation as pending; a concurrent one makes this call throw, and the
                 // finally block always ends it.
-                _fileHeader.iqg.bwl.rsc(prw.bel("Cannot set the {0} property because another operation is pending.", "LastWriteTime"));
+                _fileHeader.Archive.Engine.LockForChange(WString.Format("Cannot set the {0} property because another operation is pending.", "LastWriteTime"));
                 try
                 {
                     EnsureCanModify("LastWriteTime");
-                    var d = _fileHeader;
-                    var a = value;
                     // Null is stored as DateTime.MinValue, mirroring the getter, so setting null
                     // and reading it back gives null.
-                    d.irk = a != null
-                        ? a.GetValueOrDefault()
+                    _fileHeader.LastWriteTime = value != null
+                        ? value.GetValueOrDefault()
                         : System.DateTime.MinValue;
                     // Runs only after the value is stored and the checks above have passed.
                     NotifyChanged();
                 }
-                finally { _fileHeader.iqg.bwl.rse(); }
+                finally { _fileHeader.Archive.Engine.Unlock(); }
             }
         }
 
@@ -303,17 +301,17 @@ namespace Rebex.IO.Compression
         public override System.Nullable<System.DateTime> LastAccessTime
         {
             // Unlike LastWriteTime, this nullable value is stored as is, with no MinValue marker.
-            get => _fileHeader.irl;
+            get => _fileHeader.LastAccessTime;
             set
             {
-                _fileHeader.iqg.bwl.rsc(prw.bel("Cannot set the {0} property because another operation is pending.", "LastAccessTime"));
+                _fileHeader.Archive.Engine.LockForChange(WString.Format("Cannot set the {0} property because another operation is pending.", "LastAccessTime"));
                 try
                 {
                     EnsureCanModify("LastAccessTime");
-                    _fileHeader.irl = value;
+                    _fileHeader.LastAccessTime = value;
                     NotifyChanged();
                 }
-                finally { _fileHeader.iqg.bwl.rse(); }
+                finally { _fileHeader.Archive.Engine.Unlock(); }
             }
         }
 
@@ -331,17 +329,17 @@ namespace Rebex.IO.Compression
         /// </exception>
         public override System.Nullable<System.DateTime> CreationTime
         {
-            get => _fileHeader.irm;
+            get => _fileHeader.CreationTime;
             set
             {
-                _fileHeader.iqg.bwl.rsc(prw.bel("Cannot set the {0} property because another operation is pending.", "CreationTime"));
+                _fileHeader.Archive.Engine.LockForChange(WString.Format("Cannot set the {0} property because another operation is pending.", "CreationTime"));
                 try
                 {
                     EnsureCanModify("CreationTime");
-                    _fileHeader.irm = value;
+                    _fileHeader.CreationTime = value;
                     NotifyChanged();
                 }
-                finally { _fileHeader.iqg.bwl.rse(); }
+                finally { _fileHeader.Archive.Engine.Unlock(); }
             }
         }
 
@@ -359,17 +357,17 @@ namespace Rebex.IO.Compression
         /// </exception>
         public override string Comment
         {
-            get => _fileHeader.irt;
+            get => _fileHeader.Comment;
             set
             {
-                _fileHeader.iqg.bwl.rsc(prw.bel("Cannot set the {0} property because another operation is pending.", "Comment"));
+                _fileHeader.Archive.Engine.LockForChange(WString.Format("Cannot set the {0} property because another operation is pending.", "Comment"));
                 try
                 {
                     EnsureCanModify("Comment");
-                    _fileHeader.irt = value;
+                    _fileHeader.Comment = value;
                     NotifyChanged();
                 }
-                finally { _fileHeader.iqg.bwl.rse(); }
+                finally { _fileHeader.Archive.Engine.Unlock(); }
             }
         }
 
@@ -397,22 +395,22 @@ namespace Rebex.IO.Compression
             // on a disposed archive.
             if (outputStream == null) throw new System.ArgumentNullException("outputStream", "Stream cannot be null.");
             if (!outputStream.CanWrite) throw new System.InvalidOperationException("Output stream is not opened for writing.");
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
             // Directories are refused first with their own message before the more general
             // not-a-file check.
-            if (IsDirectory) throw new System.InvalidOperationException(prw.bel("Cannot extract directory to a stream ('{0}'). Use the ZipArchive.Extract method instead.", Path));
-            if (!IsFile) throw new System.InvalidOperationException(prw.bel("Cannot extract item other than file to a stream ('{0}').", Path));
-            if (_fileHeader.ire) throw new System.InvalidOperationException("Item is already deleted.");
+            if (IsDirectory) throw new System.InvalidOperationException(WString.Format("Cannot extract directory to a stream ('{0}'). Use the ZipArchive.Extract method instead.", Path));
+            if (!IsFile) throw new System.InvalidOperationException(WString.Format("Cannot extract item other than file to a stream ('{0}').", Path));
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException("Item is already deleted.");
             // Support for the format is checked before the operation is started, so an unsupported
             // item never begins a pending operation.
             EnsureCanExtract(null);
             // The pending marker is ended in the finally block even if extraction throws.
-            _fileHeader.iqg.bwl.rsa();
+            _fileHeader.Archive.Engine.Lock();
             try
             {
-                return _fileHeader.iqg.bwl.rxa(this, outputStream);
+                return _fileHeader.Archive.Engine.InternalExtract(this, outputStream);
             }
-            finally { _fileHeader.iqg.bwl.rse(); }
+            finally { _fileHeader.Archive.Engine.Unlock(); }
         }
 
         /// <summary>
@@ -431,29 +429,29 @@ namespace Rebex.IO.Compression
         /// </exception>
         public override byte[] ExtractToArray()
         {
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
-            if (IsDirectory) throw new System.InvalidOperationException(prw.bel("Cannot extract directory to a byte array ('{0}'). Use the ZipArchive.Extract method instead.", Path));
-            if (!IsFile) throw new System.InvalidOperationException(prw.bel("Cannot extract item other than file to a byte array ('{0}').", Path));
-            if (_fileHeader.ire) throw new System.InvalidOperationException("Item is already deleted.");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (IsDirectory) throw new System.InvalidOperationException(WString.Format("Cannot extract directory to a byte array ('{0}'). Use the ZipArchive.Extract method instead.", Path));
+            if (!IsFile) throw new System.InvalidOperationException(WString.Format("Cannot extract item other than file to a byte array ('{0}').", Path));
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException("Item is already deleted.");
             // A MemoryStream holds at most int.MaxValue bytes, so larger files are refused before
             // any data is read.
-            if (_fileHeader.iqj > int.MaxValue) throw new System.InvalidOperationException("File is too large.");
+            if (_fileHeader.Size > int.MaxValue) throw new System.InvalidOperationException("File is too large.");
             EnsureCanExtract(null);
             // Presized to the recorded length to avoid regrowth; Math.Max keeps the capacity from
             // going negative.
-            var ms = new System.IO.MemoryStream(System.Math.Max(0, (int)_fileHeader.iqj));
+            var ms = new System.IO.MemoryStream(System.Math.Max(0, (int)_fileHeader.Size));
             try
             {
-                _fileHeader.iqg.bwl.rsa();
+                _fileHeader.Archive.Engine.Lock();
                 try
                 {
-                    _fileHeader.iqg.bwl.rxa(this, ms);
+                    _fileHeader.Archive.Engine.InternalExtract(this, ms);
                     // The internal buffer is returned without copying only when it is exactly
                     // filled; otherwise ToArray trims it to the written length.
                     if (ms.GetBuffer().Length != ms.Length) return ms.ToArray();
                     return ms.GetBuffer();
                 }
-                finally { _fileHeader.iqg.bwl.rse(); }
+                finally { _fileHeader.Archive.Engine.Unlock(); }
             }
             finally { ms?.Dispose(); }
         }
@@ -468,7 +466,7 @@ namespace Rebex.IO.Compression
         public override ArchiveOperationResult Extract(string targetFilePath)
         {
             // Uses the default action for existing files.
-            return Extract(targetFilePath, qjz.fak);
+            return Extract(targetFilePath, DefaultActionOnExistingFiles.Overwrite);
         }
 
         /// <summary>
@@ -492,28 +490,28 @@ namespace Rebex.IO.Compression
         /// or the item is not a file,
         /// or item was deleted.
         /// </exception>
-        public ArchiveOperationResult Extract(string targetFilePath, qjz defaultActionOnExistingFiles)
+        public ArchiveOperationResult Extract(string targetFilePath, DefaultActionOnExistingFiles defaultActionOnExistingFiles)
         {
             if (targetFilePath == null) throw new ArgumentNullException("targetFilePath", "Path cannot be null.");
             // A path of only whitespace counts as empty.
             if (targetFilePath.Trim().Length == 0) throw new ArgumentException("Path cannot be empty.", "targetFilePath");
-            rvs.xjn(defaultActionOnExistingFiles, "defaultActionOnExistingFiles");
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
-            if (IsDirectory) throw new System.InvalidOperationException(prw.bel("Cannot extract directory to a file ('{0}'). Use the ZipArchive.Extract method instead.", Path));
-            if (!IsFile) throw new System.InvalidOperationException(prw.bel("Cannot extract item other than file to a file ('{0}').", Path));
-            if (_fileHeader.ire) throw new InvalidOperationException("Item is already deleted.");
+            Sure.ValidEnum(defaultActionOnExistingFiles, "defaultActionOnExistingFiles");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (IsDirectory) throw new System.InvalidOperationException(WString.Format("Cannot extract directory to a file ('{0}'). Use the ZipArchive.Extract method instead.", Path));
+            if (!IsFile) throw new System.InvalidOperationException(WString.Format("Cannot extract item other than file to a file ('{0}').", Path));
+            if (_fileHeader.IsDeleted) throw new InvalidOperationException("Item is already deleted.");
             // The path is normalized before the extractability check so any error carries the path
             // that will actually be used.
-            targetFilePath = qjv.tdh(targetFilePath);
+            targetFilePath = PathUtil.NormalizePath(targetFilePath);
             EnsureCanExtract(targetFilePath);
-            _fileHeader.iqg.bwl.rsa();
+            _fileHeader.Archive.Engine.Lock();
             try
             {
                 // Passed by reference, so the extraction may change the target path it finally
                 // writes to.
-                return _fileHeader.iqg.bwl.rwy(this, ref targetFilePath, defaultActionOnExistingFiles);
+                return _fileHeader.Archive.Engine.InternalExtractToFile(this, ref targetFilePath, defaultActionOnExistingFiles);
             }
-            finally { _fileHeader.iqg.bwl.rse(); }
+            finally { _fileHeader.Archive.Engine.Unlock(); }
         }
 
         /// <summary>
@@ -536,23 +534,23 @@ namespace Rebex.IO.Compression
         /// <exception cref="InvalidOperationException">
         /// The item was deleted.
         /// </exception>
-        public override ArchiveOperationResult Extract(string targetDirectoryPath, qjy mode, qjz defaultActionOnExistingFiles)
+        public override ArchiveOperationResult Extract(string targetDirectoryPath, TraversalMode mode, DefaultActionOnExistingFiles defaultActionOnExistingFiles)
         {
             // Unlike the single-file overload, directories and other item types are accepted here.
             if (targetDirectoryPath == null) throw new ArgumentNullException("targetDirectoryPath", "Path cannot be null.");
             if (targetDirectoryPath.Trim().Length == 0) throw new ArgumentException("Path cannot be empty.", "targetDirectoryPath");
-            psq.nyv(mode, "mode");
-            rvs.xjn(defaultActionOnExistingFiles, "defaultActionOnExistingFiles");
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
-            if (_fileHeader.ire) throw new InvalidOperationException("Item is already deleted.");
-            targetDirectoryPath = qjv.tdh(targetDirectoryPath);
+            EnumCheck.ValidFlags(mode, "mode");
+            Sure.ValidEnum(defaultActionOnExistingFiles, "defaultActionOnExistingFiles");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (_fileHeader.IsDeleted) throw new InvalidOperationException("Item is already deleted.");
+            targetDirectoryPath = PathUtil.NormalizePath(targetDirectoryPath);
             EnsureCanExtract(targetDirectoryPath);
-            _fileHeader.iqg.bwl.rsa();
+            _fileHeader.Archive.Engine.Lock();
             try
             {
-                return _fileHeader.iqg.bwl.rxc(this, targetDirectoryPath, mode, defaultActionOnExistingFiles);
+                return _fileHeader.Archive.Engine.InternalExtractToDirectory(this, targetDirectoryPath, mode, defaultActionOnExistingFiles);
             }
-            finally { _fileHeader.iqg.bwl.rse(); }
+            finally { _fileHeader.Archive.Engine.Unlock(); }
         }
 
         /// <summary>
@@ -568,20 +566,20 @@ namespace Rebex.IO.Compression
         /// Cannot delete items because the ZIP archive is not open for writing,
         /// or the item was deleted.
         /// </exception>
-        public override ArchiveOperationResult Delete(qjy mode, rvl action)
+        public override ArchiveOperationResult Delete(TraversalMode mode, DeleteProgressEventHandler action)
         {
-            psq.nyv(mode, "mode");
-            rvs.xiz(action, "action");
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            EnumCheck.ValidFlags(mode, "mode");
+            Sure.NotNull(action, "action");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
             // Deletion needs an archive open for writing, checked after disposal.
-            if (_fileHeader.iqg.bwl.xmw) throw new System.InvalidOperationException("Cannot delete items because the ZIP archive is not open for writing.");
-            if (_fileHeader.ire) throw new System.InvalidOperationException("Item is already deleted.");
-            _fileHeader.iqg.bwl.rsa();
+            if (_fileHeader.Archive.Engine.IsReadOnly) throw new System.InvalidOperationException("Cannot delete items because the ZIP archive is not open for writing.");
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException("Item is already deleted.");
+            _fileHeader.Archive.Engine.Lock();
             try
             {
-                return _fileHeader.iqg.bwl.ruw(this, mode, action);
+                return _fileHeader.Archive.Engine.InternalDelete(this, mode, action);
             }
-            finally { _fileHeader.iqg.bwl.rse(); }
+            finally { _fileHeader.Archive.Engine.Unlock(); }
         }
 
         /// <summary>
@@ -606,19 +604,19 @@ namespace Rebex.IO.Compression
             if (newName.Length == 0) throw new System.ArgumentException("Name cannot be empty.", "newName");
             // Rejects any character in the archive's invalid-name set before state checks, so a
             // bad name is reported first.
-            if (newName.IndexOfAny(_fileHeader.iqg.bwl.xmu.xnk) >= 0) throw new System.ArgumentException("Name contains invalid character.", "newName");
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
-            if (_fileHeader.iqg.bwl.xmw) throw new System.InvalidOperationException("Cannot move or rename items because the ZIP archive is not open for writing.");
-            if (_fileHeader.ire) throw new System.InvalidOperationException("Item is already deleted.");
-            if (_fileHeader.irb) throw new System.InvalidOperationException("Cannot rename root directory.");
-            _fileHeader.iqg.bwl.rsa();
+            if (newName.IndexOfAny(_fileHeader.Archive.Engine.Options.InvalidFileNameChars) >= 0) throw new System.ArgumentException("Name contains invalid character.", "newName");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (_fileHeader.Archive.Engine.IsReadOnly) throw new System.InvalidOperationException("Cannot move or rename items because the ZIP archive is not open for writing.");
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException("Item is already deleted.");
+            if (_fileHeader.IsRootDirectory) throw new System.InvalidOperationException("Cannot rename root directory.");
+            _fileHeader.Archive.Engine.Lock();
             try
             {
                 // The new path is built from the item's current parent location and the new name,
                 // so the item stays in its folder.
-                _fileHeader.iqg.rbp(this, rvq.hza(_fileHeader.irp, newName));
+                _fileHeader.Archive.InternalMoveOrCopy(this, ZipPath.Combine(_fileHeader.ParentDirectoryPath, newName));
             }
-            finally { _fileHeader.iqg.bwl.rse(); }
+            finally { _fileHeader.Archive.Engine.Unlock(); }
         }
 
         /// <summary>
@@ -637,17 +635,17 @@ namespace Rebex.IO.Compression
         /// </exception>
         public override System.IO.Stream OpenStream(string password)
         {
-            if (_fileHeader.iqg.bwl.xmv) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
+            if (_fileHeader.Archive.Engine.IsDisposed) throw new System.ObjectDisposedException("ZipArchive", "ZipArchive object was already disposed.");
             if (IsDirectory) throw new System.InvalidOperationException("Cannot open stream from a directory item.");
             if (!IsFile) throw new System.InvalidOperationException("Cannot open stream from an item other than file.");
-            if (_fileHeader.ire) throw new System.InvalidOperationException("Item is already deleted.");
+            if (_fileHeader.IsDeleted) throw new System.InvalidOperationException("Item is already deleted.");
             EnsureCanExtract(null);
             // Tracks whether the stream was handed out; the pending operation stays open while the
             // caller holds the stream.
-            var _z_result = false;
+            var isSuccessful = false;
             // Started differently from the other operations because it must outlive this call,
             // until the returned stream ends it.
-            _fileHeader.iqg.bwl.rsb(true);
+            _fileHeader.Archive.Engine.LockForStream(true);
             try
             {
                 System.IO.Stream dataStream = null;
@@ -655,16 +653,16 @@ namespace Rebex.IO.Compression
                 {
                     // A missing password falls back first to the archive's stored one, then to
                     // asking through the archive.
-                    if (password == null) password = _fileHeader.iqg.bwl.xnd;
-                    if (password == null) password = _fileHeader.iqg.bwl.rsi(null, Path, null, true);
+                    if (password == null) password = _fileHeader.Archive.Engine.DefaultPassword;
+                    if (password == null) password = _fileHeader.Archive.Engine.InternalRaisePasswordNeededEvent(null, Path, null, true);
                     // The archive's retry setting bounds how many further passwords are requested
                     // after a failure.
-                    int tries = _fileHeader.iqg.bwl.xmu.xmt;
+                    int tries = _fileHeader.Archive.Engine.Options.ObscuredPasswordExchangeAllowance;
                     while (dataStream == null)
                     {
                         try
                         {
-                            dataStream = _fileHeader.iqg.bwl.rxh(this, null, password, true, false, out _);
+                            dataStream = _fileHeader.Archive.Engine.InternalGetInputStream(this, null, password, true, false, out _);
                         }
                         catch (ZipException e)
                         {
@@ -676,19 +674,19 @@ namespace Rebex.IO.Compression
                                 && e.ProblemType != ArchiveProblemType.CorruptedArchive
                                 && e.ProblemType != ArchiveProblemType.CrcCheckFailed)
                                 throw;
-                            password = _fileHeader.iqg.bwl.rsi(e, Path, null, true);
+                            password = _fileHeader.Archive.Engine.InternalRaisePasswordNeededEvent(e, Path, null, true);
                             tries--;
                         }
                     }
                 }
                 else
-                    dataStream = _fileHeader.iqg.bwl.rxh(this, null, password, true, false, out _);
+                    dataStream = _fileHeader.Archive.Engine.InternalGetInputStream(this, null, password, true, false, out _);
                 // Set only after a stream is obtained; any failure before this ends the pending
                 // operation in the finally block.
-                _z_result = true;
+                isSuccessful = true;
                 return dataStream;
             }
-            finally { if (!_z_result) _fileHeader.iqg.bwl.rse(); }
+            finally { if (!isSuccessful) _fileHeader.Archive.Engine.Unlock(); }
         }
 
         #endregion
