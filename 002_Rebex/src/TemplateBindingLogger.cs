@@ -4,11 +4,11 @@ using Serilog;
 using Serilog.Events;
 using Serilog.Parsing;
 
-internal partial class TemplateBindingLogger : ILogger
+internal class TemplateBindingLogger : ILogger
 {
     private readonly ILogger innerLogger;
     private readonly MessageTemplate boundTemplate;
-    private readonly System.Collections.Generic.IEnumerable<LogEventProperty> boundProperties;
+    private readonly IEnumerable<LogEventProperty> boundProperties;
 
     public TemplateBindingLogger(ILogger baseLogger, string template, params object[] propertyValues)
     {

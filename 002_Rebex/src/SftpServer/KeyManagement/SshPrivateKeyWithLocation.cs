@@ -46,13 +46,13 @@ namespace Rebex.SftpServer.KeyManagement
 			// The null argument means no password, so an encrypted key file cannot be loaded here.
 			var key = new SshPrivateKey(fileName, null);
 
-			var rlke = new SshPrivateKeyWithLocation();
+			var keyWithLocation = new SshPrivateKeyWithLocation();
 
-			rlke.Key = key;
-			rlke.Location = fileName;
-			rlke.PublicKey = key.GetPublicKey();
+			keyWithLocation.Key = key;
+			keyWithLocation.Location = fileName;
+			keyWithLocation.PublicKey = key.GetPublicKey();
 
-			return rlke;
+			return keyWithLocation;
 		}
 
 		public override string ToString()
