@@ -79,8 +79,7 @@ namespace Rebex.SftpServer.Users
         /// <returns>List of all users</returns>
         public IReadOnlyCollection<User> AllUsers()
         {
-            IReadOnlyCollection<User> users = this._userStore.AllUsers();
-            return users;
+            return this._userStore.AllUsers();
         }
 
         /// <summary>
