@@ -63,8 +63,6 @@ class TemplatedLogger : ILogger
 						throw new NotSupportedException($"Token type {token.GetType().FullName} is not supported");
 					}
 				}));
-		var allText = prefix.Text + template.Text;
-		var newTemplate = new MessageTemplate(allText, newTokens);
-		return newTemplate;
+		return new MessageTemplate(prefix.Text + template.Text, newTokens);
 	}
 }

@@ -179,8 +179,7 @@ namespace Rebex.SftpServer.Users
                 return AuthenticationResult.NotSupported;
             }
             // Every mode other than Local takes the Windows path.
-            var result = cred.User.PasswordAuthMode == PasswordAuthMode.Local ? AuthenticatePasswordLocal(cred, pwdValidator) : AuthenticatePasswordWindows(cred, out impData);
-            return result;
+            return cred.User.PasswordAuthMode == PasswordAuthMode.Local ? AuthenticatePasswordLocal(cred, pwdValidator) : AuthenticatePasswordWindows(cred, out impData);
         }
 
         private AuthenticationResult AuthenticatePublicKey(PublicKeyAuthenticationCredentials cred)

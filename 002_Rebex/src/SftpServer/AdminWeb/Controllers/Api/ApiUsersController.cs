@@ -80,8 +80,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
             // encoded characters still match.
             username = System.Net.WebUtility.UrlDecode(username);
             User user = _users[username];
-            UserEditModel vm = new UserEditModel(user, true);
-            return vm;
+            return new UserEditModel(user, true);
         }
 
         /// <summary>
