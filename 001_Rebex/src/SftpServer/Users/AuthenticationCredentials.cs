@@ -41,8 +41,7 @@ namespace Rebex.SftpServer.Users
 
 		public string ToClientString()
 		{
-			string username = User.Username;
-			return (username + "@" + ClientAddress);
+			return User.Username + "@" + ClientAddress;
 		}
 
 		public static AuthenticationCredentials FromEventArgs(ServerSshAuthenticationEventArgs args, User user)

@@ -89,8 +89,7 @@ namespace Rebex.SftpServer.Users
         /// <returns></returns>
         public bool Exists(string username)
         {
-            bool exists = this._userStore.UserExists(username);
-            return exists;
+            return this._userStore.UserExists(username);
         }
 
         /// <summary>
@@ -114,8 +113,7 @@ namespace Rebex.SftpServer.Users
         /// <returns>True if the user was found. False otherwise.</returns>
         public bool TryGet(string username, out User user)
         {
-            bool result = this._userStore.TryGetUser(username, out user);
-            return result;
+            return this._userStore.TryGetUser(username, out user);
         }
 
         /// <summary>
@@ -125,8 +123,7 @@ namespace Rebex.SftpServer.Users
         /// <returns>True if the user was removed.</returns>
         public bool TryRemove(string username)
         {
-            bool removed = this._userStore.TryRemoveUser(username);
-            return removed;
+            return this._userStore.TryRemoveUser(username);
         }
 
         /// <summary>

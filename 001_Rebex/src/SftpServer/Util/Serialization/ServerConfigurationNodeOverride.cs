@@ -13,19 +13,17 @@ namespace Rebex.SftpServer.Util.Serialization
 			if (!(obj is Rebex.SftpServer.Config.RuntimeConfig.ServerConfiguration))
 				return false;
 
-			string lcName = name;
-			switch (lcName)
+			switch (name)
 			{
 				// Deprecated keys are read and copied onto their newer users settings, so old
 				// files keep working.
 				case "passwordPolicy":
 					WarnDeprecated(name, "users.passwordHashAlgorithm, users.passwordSaltSize", "1.0.5");
 					var pps = NestedObjectDeserializer<PasswordPolicySection>(parser, nestedObjectDeserializer);
-					var hasHashAlgorithm = pps.HashAlgorithm.HasValue;
 
 					// Only values that are present are copied, so a partial section leaves the
 					// other newer settings untouched.
-					if (hasHashAlgorithm)
+					if (pps.HashAlgorithm.HasValue)
 						ConfigureYaml(sc => sc.Users.PasswordHashAlgorithm = pps.HashAlgorithm.Value);
 
 					if (pps.SaltSize.HasValue)
