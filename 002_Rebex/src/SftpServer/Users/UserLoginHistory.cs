@@ -64,8 +64,8 @@ namespace Rebex.SftpServer.Users
             }
 
             var utcTime = DateTime.UtcNow;
-            var tresholdTime = utcTime.Subtract(resetPeriod);
-            return LastFailedLoginUtc < tresholdTime;
+            var thresholdTime = utcTime.Subtract(resetPeriod);
+            return LastFailedLoginUtc < thresholdTime;
 
         }
 

@@ -44,13 +44,12 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
 
         // begin-snippet: api-configuration-saveconfiguration-action-definition
         [HttpPost]
-        public async Task<object> SaveConfiguration([FromBody]ServerConfigurationModel co)
+        public async Task<object> SaveConfiguration([FromBody]ServerConfigurationModel configuration)
         {
             if (!ModelState.IsValid)
                 return BadRequest(ModelState);
 
-            var c = co.ToYaml();
-            await _configRepo.Save(c).ConfigureAwait(false);
+            await _configRepo.Save(configuration.ToYaml()).ConfigureAwait(false);
             return Json(null);
         }
         // end-snippet
