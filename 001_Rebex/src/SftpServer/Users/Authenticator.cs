@@ -180,8 +180,8 @@ namespace Rebex.SftpServer.Users
 			{
 				// The token is kept only when the user impersonates; otherwise it is disposed at
 				// once and impData stays null.
-				bool createAnonimousHandle = cred.User.Impersonate;
-				if (createAnonimousHandle)
+				bool createAnonymousHandle = cred.User.Impersonate;
+				if (createAnonymousHandle)
 				{
 					impData = new UserImpersonationData(hToken, null);
 				}
