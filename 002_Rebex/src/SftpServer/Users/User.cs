@@ -176,9 +176,7 @@ namespace Rebex.SftpServer.Users
 
             var hash = UserManager.ComputeHash(password, user.HashAlgorithm, user.Salt, user.SaltOrder);
 
-            var c = user.Hash.SequenceEqual(hash);
-
-            return c;
+            return user.Hash.SequenceEqual(hash);
         }
 
         /// <summary>

@@ -100,9 +100,7 @@ namespace Rebex.SftpServer.Users
             var lh = new UserLoginHistory(this);
             // The lockout state is taken before any change, so a correct password during lockout
             // neither unlocks nor resets the counter.
-            var tt = new System.ValueTuple<bool, bool>(successfulLogin, this.IsLockedOut(lp));
-            var lastSuccess = tt.Item1;
-            var isLockedOut = tt.Item2;
+            var (lastSuccess, isLockedOut) = (successfulLogin, this.IsLockedOut(lp));
             if (lastSuccess)
             {
                 if (isLockedOut)
@@ -128,20 +126,19 @@ namespace Rebex.SftpServer.Users
                 };
             }
 
-            var tmp = lh;
             // When the last failure is older than the reset period, counting starts again, so this
             // failure becomes the first, not the next.
             if (IsAfterResetPeriod(lp.ResetCounterPeriod))
             {
-                tmp = new UserLoginHistory(tmp)
+                lh = new UserLoginHistory(lh)
                 {
                     FailedLoginCount = 0
                 };
             }
 
-            return new UserLoginHistory(tmp)
+            return new UserLoginHistory(lh)
             {
-                FailedLoginCount = tmp.FailedLoginCount + 1,
+                FailedLoginCount = lh.FailedLoginCount + 1,
                 LastFailedLoginUtc = DateTime.UtcNow
             };
 
