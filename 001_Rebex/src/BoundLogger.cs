@@ -46,7 +46,7 @@ internal class BoundLogger : ILogger
         // prefix of "[conn 7] " (9 chars), a token at index 4 moves to index 13.
         rebaser.Offset = prefix.Text.Length;
         IEnumerable<MessageTemplateToken> tokens = prefix.Tokens.Concat(template.Tokens.Select(rebaser.RebaseToken));
-        return new MessageTemplate(string.Concat(prefix.Text, template.Text), tokens);
+        return new MessageTemplate(prefix.Text + template.Text, tokens);
     }
 
     private sealed class PropertyMapper
@@ -80,7 +80,7 @@ internal class BoundLogger : ILogger
 
             // Only text and property tokens can be rebased; any other token type makes the whole
             // write fail.
-            throw new NotSupportedException(string.Concat("Token type ", token.GetType().FullName, " is not supported"));
+            throw new NotSupportedException("Token type " + token.GetType().FullName + " is not supported");
         }
     }
 }
