@@ -41,11 +41,8 @@ namespace Rebex.SftpServer.Users
 				var creds = credFunc(user);
 
 				var r = Authenticate(creds, out var impData);
-				// r2 is only a copy of r; the switch below could test r directly with the same
-				// outcome.
-				var r2 = r;
 
-				switch (r2)
+				switch (r)
 				{
 					// Only Fail counts toward lockout; NotSupported means the method is off or
 					// unconfigured and is not treated as a wrong guess.
@@ -168,20 +165,19 @@ namespace Rebex.SftpServer.Users
 				return AuthenticationResult.Fail;
 			}
 
-			var res = WindowsAuthenticator.TryAuthenticateWithToken(wa, cred.Password, cred.User.PasswordAuthMode, out var hToken);
+			var authenticated = WindowsAuthenticator.TryAuthenticateWithToken(wa, cred.Password, cred.User.PasswordAuthMode, out var hToken);
 
-			AuthenticationResult res2;
-			if (res == false)
+			AuthenticationResult result;
+			if (authenticated == false)
 			{
 				_log.Warning("{ClientId} supplied a password for Windows authentication as {WinAccount} but the password doesn't match.", cred.ToClientString(), cred.User.WindowsAccount);
-				res2 = AuthenticationResult.Fail;
+				result = AuthenticationResult.Fail;
 			}
 			else
 			{
 				// The token is kept only when the user impersonates; otherwise it is disposed at
 				// once and impData stays null.
-				bool createAnonymousHandle = cred.User.Impersonate;
-				if (createAnonymousHandle)
+				if (cred.User.Impersonate)
 				{
 					impData = new UserImpersonationData(hToken, null);
 				}
@@ -192,10 +188,10 @@ namespace Rebex.SftpServer.Users
 
 				_log.Debug("{ClientId} authenticated as {WinAccount} using password with Windows authentication.", cred.ToClientString(), cred.User.WindowsAccount);
 
-				res2 = AuthenticationResult.Success;
+				result = AuthenticationResult.Success;
 			}
 
-			return res2;
+			return result;
 		}
 
 
