@@ -10,26 +10,26 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
         /// <summary>
         /// Each controller instance has its own manager for the service with this name.
         /// </summary>
-        private readonly WindowsServiceManager _wsm = new WindowsServiceManager("RebexBuruSftp");
+        private readonly WindowsServiceManager _serviceManager = new WindowsServiceManager("RebexBuruSftp");
 
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ServiceStatus Start()
         {
-            return _wsm.Start();
+            return _serviceManager.Start();
         }
 
         [HttpGet]
         public ServiceStatus Status()
         {
-            return _wsm.Status;
+            return _serviceManager.Status;
         }
 
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ServiceStatus Stop()
         {
-            return _wsm.Stop();
+            return _serviceManager.Stop();
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            _wsm.Dispose();
+            _serviceManager.Dispose();
             base.Dispose(disposing);
         }
     }

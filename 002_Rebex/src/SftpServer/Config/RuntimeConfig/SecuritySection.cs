@@ -5,19 +5,19 @@ namespace Rebex.SftpServer.Config.RuntimeConfig {
 	/// Holds a lockout policy that is required at construction and cannot be replaced afterwards.
 	/// </summary>
 	public class SecuritySection {
-		private readonly AccountLockoutPolicy _alp;
+		private readonly AccountLockoutPolicy _lockoutPolicy;
 
-		public SecuritySection(AccountLockoutPolicy alp) {
-			if (alp == null) {
-				throw new ArgumentNullException(nameof(alp));
+		public SecuritySection(AccountLockoutPolicy lockoutPolicy) {
+			if (lockoutPolicy == null) {
+				throw new ArgumentNullException(nameof(lockoutPolicy));
 			}
 
-			_alp = alp;
+			_lockoutPolicy = lockoutPolicy;
 		}
 
 		public AccountLockoutPolicy AccountLockoutPolicy {
 			get {
-				return _alp;
+				return _lockoutPolicy;
 			}
 		}
 	}

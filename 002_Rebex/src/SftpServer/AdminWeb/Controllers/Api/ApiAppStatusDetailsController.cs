@@ -13,10 +13,10 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
     [Route("Api/[action]")]
     public class ApiAppStatusDetailsController : Controller
     {
-        public ApiAppStatusDetailsController(YamlConfigurationRepository configRepo, WebConfiguration wc)
+        public ApiAppStatusDetailsController(YamlConfigurationRepository configRepo, WebConfiguration webConfiguration)
         {
             _configRepo = configRepo ?? throw new ArgumentNullException(nameof(configRepo));
-            _wc = wc ?? throw new ArgumentNullException(nameof(wc));
+            _webConfiguration = webConfiguration ?? throw new ArgumentNullException(nameof(webConfiguration));
         }
 
         // begin-snippet: api-app-details-ac
@@ -54,8 +54,8 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
             var configStatus = ToConfigStatus(configSnapshot);
             var cfg = (configStatus == ConfigFileStatus.OK) ? ServerConfigurationModel.FromYamlConfig(configSnapshot.YamlConfig) : null;
 
-            var ud = ServiceAccountHelper.GetSftpServiceDefinition(true);
-            var uda = ServiceAccountHelper.GetWebAdminServiceDefinition(true);
+            var sftpServiceDefinition = ServiceAccountHelper.GetSftpServiceDefinition(true);
+            var webAdminServiceDefinition = ServiceAccountHelper.GetWebAdminServiceDefinition(true);
             return new AppStatusDetails()
             {
                 ConfigDir = AppPaths.ConfigDir,
@@ -65,12 +65,12 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
                 MachineName = Environment.MachineName,
 
                 SftpServerEndpoints = cfg?.Bindings ?? Array.Empty<SftpBindingSectionModel>(),
-                SftpServiceUser = (ud != null) ? ServiceAccountHelper.GetServiceUser(ud) : null,
-                SftpServiceStatus = _wsm.Status,
+                SftpServiceUser = (sftpServiceDefinition != null) ? ServiceAccountHelper.GetServiceUser(sftpServiceDefinition) : null,
+                SftpServiceStatus = _sftpServiceMonitor.Status,
 
-                WABindings = _wc.Bindings.Select(b => b.SchemeAndEndpoint).ToArray(),
-                WAServiceUser = (uda != null) ? ServiceAccountHelper.GetServiceUser(uda) : null,
-                WAServiceStatus = _wsmWA.Status,
+                WABindings = _webConfiguration.Bindings.Select(b => b.SchemeAndEndpoint).ToArray(),
+                WAServiceUser = (webAdminServiceDefinition != null) ? ServiceAccountHelper.GetServiceUser(webAdminServiceDefinition) : null,
+                WAServiceStatus = _webAdminServiceMonitor.Status,
             };
         }
         // end-snippet
@@ -91,9 +91,9 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
         // end-snippet
 
         private readonly YamlConfigurationRepository _configRepo;
-        private readonly WebConfiguration _wc;
+        private readonly WebConfiguration _webConfiguration;
 
-        private readonly ServiceStatusMonitor _wsm = new ServiceStatusMonitor("RebexBuruSftp");
-        private readonly ServiceStatusMonitor _wsmWA = new ServiceStatusMonitor("RebexBuruSftpWA");
+        private readonly ServiceStatusMonitor _sftpServiceMonitor = new ServiceStatusMonitor("RebexBuruSftp");
+        private readonly ServiceStatusMonitor _webAdminServiceMonitor = new ServiceStatusMonitor("RebexBuruSftpWA");
     }
 }

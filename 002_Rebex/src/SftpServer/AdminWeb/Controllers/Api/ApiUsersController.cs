@@ -20,7 +20,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
     public class ApiUsersController : Controller
     {
 
-        private readonly AccountLockoutPolicy _alp;
+        private readonly AccountLockoutPolicy _lockoutPolicy;
         private readonly UserManager _users;
         private readonly IValidator<UserEditModel> _userModelValidator;
         private readonly ILoginHistoryStore _lhStore;
@@ -29,12 +29,12 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
             UserManager users,
             IValidator<UserEditModel> userModelValidator,
             ILoginHistoryStore lhStore,
-            AccountLockoutPolicy alp)
+            AccountLockoutPolicy lockoutPolicy)
         {
             _lhStore = lhStore ?? throw new ArgumentNullException(nameof(lhStore));
             _users = users ?? throw new ArgumentNullException(nameof(users));
             _userModelValidator = userModelValidator ?? throw new ArgumentNullException(nameof(userModelValidator));
-            _alp = alp ?? throw new ArgumentNullException(nameof(alp));
+            _lockoutPolicy = lockoutPolicy ?? throw new ArgumentNullException(nameof(lockoutPolicy));
         }
 
         [HttpGet]
@@ -91,7 +91,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
         {
             UserGridViewModel[] users = _users.AllUsers()
                 .OrderBy(u => u.Username)
-                .Select(u => new UserGridViewModel(u, _lhStore.Get(u.Username).IsLockedOut(_alp)))
+                .Select(u => new UserGridViewModel(u, _lhStore.Get(u.Username).IsLockedOut(_lockoutPolicy)))
                 .ToArray();
             ServiceDefinition serviceDefinition = ServiceAccountHelper.GetSftpServiceDefinition(true);
             // No definition means the service is not installed and the name is null; a definition
