@@ -58,10 +58,10 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
         [HttpPost]
         public object ParsePublicKey([FromBody]byte[] data)
         {
-            object m;
+            object keys;
             try
             {
-                m = PublicKeySection.Load(data);
+                keys = PublicKeySection.Load(data);
             }
             catch (Exception ex)
             {
@@ -69,7 +69,7 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
                 return BadRequest(ModelState);
             }
 
-            return m;
+            return keys;
         }
         // end-snippet
 
@@ -77,24 +77,22 @@ namespace Rebex.SftpServer.AdminWeb.Controllers.Api
         [HttpPost]
         public PrivateKeyGroup LoadKeys([FromBody]string path)
         {
-            var mc = new MessageCollectorLogEventSink();
+            var messages = new MessageCollectorLogEventSink();
 
             var logger = new LoggerConfiguration()
-                .AuditTo.Sink(mc)
+                .AuditTo.Sink(messages)
                 .CreateLogger();
 
-            var skm = new SshKeyManager(logger, Array.Empty<string>());
-            skm.LoadAndValidate(path);
+            var keyManager = new SshKeyManager(logger, Array.Empty<string>());
+            keyManager.LoadAndValidate(path);
 
-            var ret = new PrivateKeyGroup()
+            return new PrivateKeyGroup()
             {
-                Errors = mc.ErrorMessages,
-                Warnings = mc.WarningMessages,
+                Errors = messages.ErrorMessages,
+                Warnings = messages.WarningMessages,
                 Path = path,
-                AssociatedKeys = skm.Keys.Select(k => new KeyInfo(k)).ToArray(),
+                AssociatedKeys = keyManager.Keys.Select(k => new KeyInfo(k)).ToArray(),
             };
-
-            return ret;
         }
         // end-snippet
 
